@@ -7,7 +7,6 @@ using Act.Framework.Groups;
 using Act.Framework.SupplementalFiles;
 using Act.Framework.Companies;
 using System;
-using ActForProductQuote;
 
 namespace Act4QuoteWeb
 {

@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.UI;
 using Act.Web.Framework;
-using ActForProductQuote;
 using WebForProductQuoteV1;
 using System.Net.Mail;
 //Language Selector
@@ -22,7 +21,7 @@ namespace Act4QuoteWeb
                         
             // The serial is cached in the session under the product key so later pages can check
             // the licence without rebuilding it.
-            KQCSerial serial = WebHelper.InitializeKQCSerial(session.ACTSession, "KQCSQ4A", session.Framework);
+            KQCSerial.KQCSerial serial = WebHelper.InitializeKQCSerial(session.ACTSession, "KQCSQ4A", session.Framework);
             session.ACTSession["KQCSQ4A"] = serial;
             #endregion            
 

@@ -5,11 +5,12 @@ using System.Drawing;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.IO;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.IO;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 using Act.Framework.Contacts;
 using Act.Framework.Opportunities;
 using System.Security.Principal;
@@ -29,9 +30,9 @@ using Act4QuoteWeb;
 using Act.Framework.CustomEntities;
 using System.Globalization;
 using System.Linq;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
-using Style = MigraDoc.DocumentObjectModel.Style;
-using Unit = MigraDoc.DocumentObjectModel.Unit;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
+using Style = MigraDocCore.DocumentObjectModel.Style;
+using Unit = MigraDocCore.DocumentObjectModel.Unit;
 
 namespace WebForProductQuote
 {
@@ -1172,7 +1173,8 @@ namespace WebForProductQuote
             if (File.Exists(citem.imagePath))
             {
                 headPar.AddCharacter(SymbolName.Tab);
-                MigraDoc.DocumentObjectModel.Shapes.Image img = headPar.AddImage(citem.imagePath);
+                if (ImageSource.ImageSourceImpl == null) ImageSource.ImageSourceImpl = new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+                MigraDocCore.DocumentObjectModel.Shapes.Image img = headPar.AddImage(ImageSource.FromFile(citem.imagePath));
                 tab.Columns[0].LeftPadding = 0.0;
 
                 double? presentingfactor = CalculateImageScaling(citem.imagePath, (float)tab.Columns[0].Width, (float)tab.Rows[0].Height);
@@ -1292,7 +1294,7 @@ namespace WebForProductQuote
             memosec.Rows.LeftIndent = Unit.FromCentimeter(0.1);
             
             doc.Add(s);
-            PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default);
+            PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
             pdfRenderer.Document = doc;
             pdfRenderer.RenderDocument();
             string fileName;
@@ -1400,8 +1402,8 @@ namespace WebForProductQuote
                     cusTomerheader.Cells[i].Format.Alignment = ParagraphAlignment.Center;
                     cusTomerheader.Cells[i].Format.Font.Bold = true;
                     cusTomerheader.Cells[i].Format.Font.Name = citem.titleFont;
-                    cusTomerheader.Cells[i].Shading.Color = new MigraDoc.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                    cusTomerheader.Cells[i].Format.Font.Color = new MigraDoc.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                    cusTomerheader.Cells[i].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                    cusTomerheader.Cells[i].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
                     cusTomerheader.Cells[i].AddParagraph(headers[i]);
                         }
                     else
@@ -1493,7 +1495,7 @@ namespace WebForProductQuote
                     // Add the column
                     if (!hiddenIndex.Contains(j))
                     {
-                        MigraDoc.DocumentObjectModel.Tables.Column column = fquoteTable.AddColumn();
+                        MigraDocCore.DocumentObjectModel.Tables.Column column = fquoteTable.AddColumn();
                         // j counts every grid column, hidden or not, so j == 1 always means the
                         // name column.
                         if(j==1)
@@ -1553,8 +1555,8 @@ namespace WebForProductQuote
                         fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Italic = true;
                         if (CheckBox_showGridLine.Checked)
                         {
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDoc.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDoc.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
                         }
                         fquoteTable.Rows[r].Cells[cc1 - 1].AddParagraph(labels[ij]);
                         fquoteTable.Rows[r].Cells[cc1 - 1].MergeRight = 1;
@@ -1582,8 +1584,8 @@ namespace WebForProductQuote
                         fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Italic = true;
                         if (CheckBox_showGridLine.Checked)
                         {
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDoc.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDoc.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
                         }
                         fquoteTable.Rows[r].Cells[cc1 - 1].AddParagraph(labels[ij]);
                         fquoteTable.Rows[r].Cells[cc1 - 1].MergeRight = 2;

@@ -1,0 +1,115 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Quoting4Act.Tests
+{
+    /// <summary>
+    /// Starts the site as the README's start command does (stubs/ActWebHost/serve.sh) on a free
+    /// loopback port, with the test-only trial handler added, and stops what it started.
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        private readonly Process server;
+        public string BaseUrl { get; private set; }
+        public string Home { get; private set; }
+        public string OpportunityUrl { get { return BaseUrl + "/App/OpportunityDetail.aspx"; } }
+        public string PluginUrl { get { return BaseUrl + "/Plugins/Act4QuoteWeb/"; } }
+
+        public SiteFixture()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Quoting4Act.slnx"))) root = Path.GetDirectoryName(root);
+            int port = FreePortPair();
+            string work = Path.Combine(Path.GetTempPath(), "q4a-tests-" + port);
+            Home = Path.Combine(work, "home");
+            Directory.CreateDirectory(Home);
+            ProcessStartInfo start = new ProcessStartInfo("bash", Path.Combine(root, "stubs/ActWebHost/serve.sh"))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["Q4A_PORT"] = port.ToString();
+            start.EnvironmentVariables["Q4A_SITE"] = Path.Combine(work, "site");
+            start.EnvironmentVariables["Q4A_SITE_EXTRA"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site");
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+            server = Process.Start(start);
+            server.OutputDataReceived += (s, e) => { };
+            server.ErrorDataReceived += (s, e) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            BaseUrl = "http://127.0.0.1:" + port;
+            WaitUntilServing();
+        }
+
+        /// <summary>The test's own call that opens the licensing stand-in's trial (0 closes it).</summary>
+        public void SetTrialDays(int days)
+        {
+            using (WebClient client = new WebClient()) client.DownloadString(BaseUrl + "/TestOpenTrial.ashx?days=" + days);
+        }
+
+        /// <summary>A new browser: its first request starts a session that signs in the given user.</summary>
+        public SiteClient SignIn(string user = null)
+        {
+            SiteClient client = new SiteClient();
+            client.Get(OpportunityUrl + (user == null ? "" : "?user=" + user));
+            return client;
+        }
+
+        private void WaitUntilServing()
+        {
+            DateTime until = DateTime.Now.AddMinutes(4);
+            while (true)
+            {
+                if (server.HasExited) throw new InvalidOperationException("serve.sh ended with " + server.ExitCode);
+                try
+                {
+                    using (WebClient client = new WebClient()) client.DownloadString(BaseUrl + "/TestOpenTrial.ashx?days=0");
+                    return;
+                }
+                catch (WebException)
+                {
+                    if (DateTime.Now > until) throw;
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        private static int FreePortPair()
+        {
+            for (int tries = 0; ; tries++)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                try
+                {
+                    TcpListener next = new TcpListener(IPAddress.Loopback, port + 1);
+                    next.Start();
+                    next.Stop();
+                    return port;
+                }
+                catch (SocketException) { if (tries > 20) throw; }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited)
+            {
+                Process.Start("kill", "-TERM " + server.Id).WaitForExit();
+                server.WaitForExit(20000);
+            }
+        }
+    }
+
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture> { }
+}
