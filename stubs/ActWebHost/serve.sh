@@ -3,24 +3,26 @@
 # demo database, the plug-in's pages under Plugins/Act4QuoteWeb/, all assemblies in bin/) and
 # serves it with fastcgi-mono-server4 behind nginx on 127.0.0.1 until stopped.
 # Settings (environment): Q4A_PORT (default 8080), Q4A_SITE (where the site is assembled),
-# Q4A_SITE_EXTRA (a folder whose files are copied into the site), Q4A_NO_BUILD=1 (skip the build).
+# Q4A_SITE_EXTRA (a folder whose files are copied into the site), Q4A_CONFIGURATION (build
+# configuration, default Release), Q4A_NO_BUILD=1 (serve what that configuration last built).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/../.." && pwd)
 port=${Q4A_PORT:-8080}
 fcgi_port=$((port + 1))
 site=${Q4A_SITE:-$root/stubs/ActWebHost/out/site}
+config=${Q4A_CONFIGURATION:-Release}
 run=$site.run
 
 if [ "${Q4A_NO_BUILD:-0}" != 1 ]; then
-  dotnet build "$root/002_WebForProductQuoteV1/Act4QuoteWeb.csproj" -c Release -nologo -v q
-  dotnet build "$root/stubs/ActWebHost/ActWebHost.csproj" -c Release -nologo -v q
+  dotnet build "$root/002_WebForProductQuoteV1/Act4QuoteWeb.csproj" -c "$config" -nologo -v q
+  dotnet build "$root/stubs/ActWebHost/ActWebHost.csproj" -c "$config" -nologo -v q
 fi
 
 rm -rf "$site" "$run"
 mkdir -p "$site/bin" "$site/Plugins/Act4QuoteWeb" "$run/tmp"
 cp -r "$root/stubs/ActWebHost/site/." "$site/"
-cp -r "$root/002_WebForProductQuoteV1/bin/Release/net48/." "$site/bin/"
-cp "$root/stubs/ActWebHost/bin/Release/net48/ActWebHost.dll" "$site/bin/"
+cp -r "$root/002_WebForProductQuoteV1/bin/$config/net48/." "$site/bin/"
+cp "$root/stubs/ActWebHost/bin/$config/net48/ActWebHost.dll" "$site/bin/"
 find "$root/002_WebForProductQuoteV1/src" \( -name '*.aspx' -o -name '*.ashx' \) -exec cp {} "$site/Plugins/Act4QuoteWeb/" \;
 # The plug-in opens both ../Plugins/... and ../plugins/...; paths are case-sensitive here.
 ln -s Plugins "$site/plugins"

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Quoting4Act.Tests
@@ -36,8 +37,10 @@ namespace Quoting4Act.Tests
             };
             start.EnvironmentVariables["Q4A_PORT"] = port.ToString();
             start.EnvironmentVariables["Q4A_SITE"] = Path.Combine(work, "site");
-            start.EnvironmentVariables["Q4A_SITE_EXTRA"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site");
-            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["Q4A_SITE_EXTRA"] = TestSiteFiles(root, work);
+            // dotnet test has built the projects in Debug already.
+            start.EnvironmentVariables["Q4A_CONFIGURATION"] = "Debug";
+            start.EnvironmentVariables["Q4A_NO_BUILD"] = "1";
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
             server = Process.Start(start);
             server.OutputDataReceived += (s, e) => { };
@@ -46,6 +49,29 @@ namespace Quoting4Act.Tests
             server.BeginErrorReadLine();
             BaseUrl = "http://127.0.0.1:" + port;
             WaitUntilServing();
+        }
+
+        /// <summary>The opportunity that the tests add to their copy of the demo database.</summary>
+        public const string TestOpportunityID = "e0000000-0000-0000-0000-0000000000aa";
+
+        /// <summary>
+        /// The files the fixture adds to the site: the test-only trial handler, and a copy of the
+        /// demo database with an opportunity of products 100, 200 and 50 (for the calculation).
+        /// </summary>
+        private static string TestSiteFiles(string root, string work)
+        {
+            string extra = Path.Combine(work, "extra");
+            Directory.CreateDirectory(Path.Combine(extra, "App_Data"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site", "TestOpenTrial.ashx"), Path.Combine(extra, "TestOpenTrial.ashx"), true);
+            JObject db = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs/ActWebHost/site/App_Data/DemoDatabase.json")));
+            ((JArray)db["Opportunities"]).Add(JObject.Parse(@"{ 'ID': '" + TestOpportunityID + @"', 'Name': 'Test Calculation', 'EstimatedCloseDate': '2027-03-01T00:00:00',
+                'ContactIDs': [ 'c0000000-0000-0000-0000-000000000003', 'c0000000-0000-0000-0000-000000000004' ], 'Fields': {},
+                'Products': [
+                  { 'ID': 'f0000000-0000-0000-0000-0000000000a1', 'Name': 'Taxed Exchanged', 'ItemNumber': 'T-1', 'Quantity': 1, 'Cost': 60, 'Price': 100, 'DiscountPrice': 100, 'Fields': {} },
+                  { 'ID': 'f0000000-0000-0000-0000-0000000000a2', 'Name': 'Taxed Only', 'ItemNumber': 'T-2', 'Quantity': 2, 'Cost': 60, 'Price': 100, 'DiscountPrice': 100, 'Fields': {} },
+                  { 'ID': 'f0000000-0000-0000-0000-0000000000a3', 'Name': 'Neither', 'ItemNumber': 'T-3', 'Quantity': 1, 'Cost': 30, 'Price': 50, 'DiscountPrice': 50, 'Fields': {} } ] }"));
+            File.WriteAllText(Path.Combine(extra, "App_Data", "DemoDatabase.json"), db.ToString());
+            return extra;
         }
 
         /// <summary>The test's own call that opens the licensing stand-in's trial (0 closes it).</summary>
@@ -60,6 +86,21 @@ namespace Quoting4Act.Tests
             SiteClient client = new SiteClient();
             client.Get(OpportunityUrl + (user == null ? "" : "?user=" + user));
             return client;
+        }
+
+        /// <summary>A new browser whose session starts inside a trial that the test opens (and closes again).</summary>
+        public SiteClient SignInWithTrial(string user = null)
+        {
+            SetTrialDays(14);
+            try { return SignIn(user); }
+            finally { SetTrialDays(0); }
+        }
+
+        /// <summary>Shows the opportunity in the host's view, then opens the quote form on it.</summary>
+        public WebPage OpenQuoteForm(SiteClient client, string opportunityID = null)
+        {
+            client.Get(OpportunityUrl + (opportunityID == null ? "" : "?id=" + opportunityID));
+            return client.Get(PluginUrl + "WebForm_ProductQuote.aspx");
         }
 
         private void WaitUntilServing()
