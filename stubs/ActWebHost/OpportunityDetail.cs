@@ -1,5 +1,6 @@
 // Stand-in for the CRM web application's opportunity detail view (not the real one): shows the
-// current opportunity with its fields, products, contacts and histories, and the session's menu,
+// current opportunity with its fields, products, contacts and histories (and those of the
+// signed-in user's own record), and the session's menu,
 // an entry per item that runs the item's script. It sets the session's current opportunity and
 // contact, as the host's view does.
 using System;
@@ -50,8 +51,8 @@ namespace ActWebHost
             }
             html.Append("</table><h2>Contacts</h2><ul id=\"contacts\">");
             foreach (Contact c in contacts) html.AppendFormat("<li>{0} &lt;{1}&gt;</li>", Enc(c.FullName), Enc(c.ValidEmailAddress));
-            html.Append("</ul><h2>Histories</h2><table id=\"histories\"><tr><th>Date</th><th>Type</th><th>Regarding</th><th>Details</th><th>Attachment</th><th>Linked to</th></tr>");
-            foreach (History h in manager.Framework.Database.Histories.Where(h => h.OpportunityIDs.Contains(opp.ID) || contacts.Any(c => h.ContactIDs.Contains(c.ID)))
+            html.Append("</ul><h2>Histories (of the opportunity, its contacts and my record)</h2><table id=\"histories\"><tr><th>Date</th><th>Type</th><th>Regarding</th><th>Details</th><th>Attachment</th><th>Linked to</th></tr>");
+            foreach (History h in manager.Framework.Database.Histories.Where(h => h.OpportunityIDs.Contains(opp.ID) || contacts.Any(c => h.ContactIDs.Contains(c.ID)) || h.ContactIDs.Contains(manager.Framework.CurrentUser.ContactID))
                 .OrderByDescending(h => h.StartTime))
             {
                 html.AppendFormat("<tr><td>{0:yyyy-MM-dd HH:mm}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td></tr>", h.StartTime,

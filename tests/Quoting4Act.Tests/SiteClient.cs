@@ -18,14 +18,14 @@ namespace Quoting4Act.Tests
         public string Html { get { return System.Text.Encoding.UTF8.GetString(Body); } }
 
         /// <summary>The form's fields as a browser would post them (ticked boxes, selected options).</summary>
-        public List<KeyValuePair<string, string>> Fields()
+        public List<KeyValuePair<string, string>> Fields(bool withDisabled = false)
         {
             var fields = new List<KeyValuePair<string, string>>();
             foreach (Match m in Regex.Matches(Html, @"<input\b[^>]*>|<textarea\b[^>]*>.*?</textarea>|<select\b[^>]*>.*?</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
             {
                 string tag = m.Value;
                 string name = Attr(tag, "name");
-                if (name == null || Regex.IsMatch(tag, @"^<\w+[^>]*\sdisabled\b", RegexOptions.IgnoreCase)) continue;
+                if (name == null || !withDisabled && Regex.IsMatch(tag, @"^<\w+[^>]*\sdisabled\b", RegexOptions.IgnoreCase)) continue;
                 if (tag.StartsWith("<textarea", StringComparison.OrdinalIgnoreCase))
                     fields.Add(Pair(name, Regex.Match(tag, @">(.*)</textarea>", RegexOptions.Singleline).Groups[1].Value.TrimStart('\r', '\n')));
                 else if (tag.StartsWith("<select", StringComparison.OrdinalIgnoreCase))
@@ -48,7 +48,7 @@ namespace Quoting4Act.Tests
         /// <summary>The value of the field whose name ends with the given control ID.</summary>
         public string Field(string id)
         {
-            return Fields().Where(f => f.Key == id || f.Key.EndsWith("$" + id)).Select(f => f.Value).FirstOrDefault();
+            return Fields(true).Where(f => f.Key == id || f.Key.EndsWith("$" + id)).Select(f => f.Value).FirstOrDefault();
         }
 
         /// <summary>The full post name of the control whose name ends with the given ID.</summary>
@@ -112,7 +112,8 @@ namespace Quoting4Act.Tests
 
         private static string Resolve(WebPage page, string id)
         {
-            return id.Contains("$") || id.StartsWith("__") ? id : page.NameOf(id);
+            // A control without a form field of its own (a grid) posts back under its ID.
+            return id.Contains("$") || id.StartsWith("__") || !page.Html.Contains("$" + id + "\"") && !page.Html.Contains("name=\"" + id + "\"") ? id : page.NameOf(id);
         }
 
         private static WebPage Read(HttpResponseMessage response)

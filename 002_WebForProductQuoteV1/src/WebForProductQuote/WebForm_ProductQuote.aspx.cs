@@ -179,7 +179,7 @@ namespace WebForProductQuote
             Button_Cancel.Text = lang.GetString("bntCancel");
             Label_QuotNumber.Text = lang.GetString("label_QuoteNumber");
 
-            TextBox_shipping.Text = "0";
+            if (!Page.IsPostBack) TextBox_shipping.Text = "0";
             //clean the file
             if (!ConfigManager.imgPath.Equals(string.Empty))
             {
@@ -248,6 +248,7 @@ namespace WebForProductQuote
             ListItem[] con = new ListItem[oppConList.Count];
             int dex = 0;
             dtable = new DataTable();
+            string selectedContact = DropDownList_ContactName.SelectedValue;
             DropDownList_ContactName.Items.Clear();
             foreach (Contact _oppCon in oppConList)
             {
@@ -261,7 +262,8 @@ namespace WebForProductQuote
             // calculate and save are disabled.
             if (DropDownList_ContactName.Items.Count > 0)
             {
-                DropDownList_ContactName.SelectedValue = DropDownList_ContactName.Items[0].Value;
+                // A postback keeps the contact the user chose.
+                DropDownList_ContactName.SelectedValue = IsPostBack && DropDownList_ContactName.Items.FindByValue(selectedContact) != null ? selectedContact : DropDownList_ContactName.Items[0].Value;
                
                 Act.Framework.Histories.HistoryType [] _h = _actApp.Framework.Histories.GetHistoryTypes();
                 // The first history type is the default for the attachment record. The quote type
@@ -463,7 +465,7 @@ namespace WebForProductQuote
                     {
                         num = citem.quoteNumberConf;
                         temp = num.ToString();
-                        TextBox_QuoteNumber.Text = temp;
+                        TextBox_QuoteNumber.Text = this.GetFieldValue<string>(tempp1);
                         TextBox_currency.Text = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "quote currency")?.GetValue(_opp)?.ToString();
                         object deposit1 = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "deposit required")?.GetValue(_opp);
                         if (deposit1 != null)
@@ -569,6 +571,24 @@ namespace WebForProductQuote
             }
         }
     #region tax grid
+        /// <summary>
+        /// The checkbox column's template is not kept across postbacks, so before each render it
+        /// is added again and the grid bound.
+        /// </summary>
+        protected void Page_PreRender(object sender, EventArgs e)
+        {
+            foreach (TemplateField lost in dgvTaxes.Columns.OfType<TemplateField>().ToList())
+            {
+                dgvTaxes.Columns.Remove(lost);
+            }
+            TemplateField enabledColumn = new TemplateField();
+            enabledColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Center;
+            enabledColumn.HeaderTemplate = new GridViewCheckBoxTemplate(DataControlRowType.Header, "Enabled", "Enabled", "Enabled");
+            enabledColumn.ItemTemplate = new GridViewCheckBoxTemplate(DataControlRowType.DataRow, "Enabled", "Enabled", "Enabled");
+            dgvTaxes.Columns.Add(enabledColumn);
+            BindGrid();
+        }
+
         /// <summary>
         /// A null value returns default(T), so a missing string field comes back as null, which the
         /// caller checks with IsNullOrEmpty.
@@ -756,11 +776,11 @@ namespace WebForProductQuote
                     for (int r = 0; r < list2.Count; r++)
                     {
                         OpportunityProduct _pp = list2[r];
-                        // Indexes 8 and 9 are the Tax_Included and Apply_foreign_exchange columns,
-                        // in the order they are added to dtable.
-                        _pp.Fields["Tax Included", FieldNameType.Display] = dtable.Rows[r][8];
-                        _pp.Fields["Apply Foreign Exchange", FieldNameType.Display] = dtable.Rows[r][9];
-                        _pp.Fields["Deposit Override", FieldNameType.Display] = dtable.Rows[r]["Deposit Override"];
+                        // The flags are what the user ticked in the grid's checkboxes, whose IDs
+                        // are the column names.
+                        _pp.Fields["Tax Included", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Tax_Included"))).Checked;
+                        _pp.Fields["Apply Foreign Exchange", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Apply_foreign_exchange"))).Checked;
+                        _pp.Fields["Deposit Override", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl("Deposit Override")).Checked;
                         _pp.Update();
                     }
                 }
@@ -909,9 +929,10 @@ namespace WebForProductQuote
             }
             else
             {
-                // With exchange switched off, the percent is forced to 0.00 so the tax formula at
-                // 838 adds no uplift.
+                // With exchange switched off, the percent is forced to 0.00 so the tax formula
+                // below adds no uplift.
                 TextBox_exchangePercent.Text = "0.00";
+                _exchangerate = 0.00m;
             }
             if (TextBox_shipping.Text == "")
             {
@@ -1527,6 +1548,35 @@ namespace WebForProductQuote
             byte fheaderColor1 = byte.Parse(citem.fontColorCode.Split(',')[0]);
             byte fheaderColor2 = byte.Parse(citem.fontColorCode.Split(',')[1]);
             byte fheaderColor3 = byte.Parse(citem.fontColorCode.Split(',')[2]);
+            // The header row and one row per product, from the grid columns that the layout shows;
+            // checkbox columns print Yes or No.
+            Row headerRow = fquoteTable.AddRow();
+            headerRow.HeadingFormat = true;
+            headerRow.Format.Font.Bold = true;
+            headerRow.Format.Font.Name = citem.titleFont;
+            headerRow.Format.Font.Size = citem.titlefontSize;
+            headerRow.Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+            headerRow.Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+            List<int> shown = new List<int>();
+            for (j = 0; j < gdv.Columns.Count; j++)
+            {
+                if (isInner ? j < tcount : !hiddenIndex.Contains(j))
+                {
+                    headerRow.Cells[shown.Count].AddParagraph(dtable.Columns[j].ColumnName);
+                    shown.Add(j);
+                }
+            }
+            foreach (GridViewRow g in gdv.Rows)
+            {
+                Row productRow = fquoteTable.AddRow();
+                for (int c = 0; c < shown.Count; c++)
+                {
+                    CheckBox box = g.Cells[shown[c]].Controls.Count > 0 ? g.Cells[shown[c]].Controls[0] as CheckBox : null;
+                    productRow.Cells[c].AddParagraph(box != null ? lang.GetString(box.Checked ? "Yes" : "No") : HttpUtility.HtmlDecode(g.Cells[shown[c]].Text));
+                }
+            }
+            int productRows = fquoteTable.Rows.Count;
+            j = 0;
             //add the rows
 
             for (; i < values.Length + 1; i++)
@@ -1536,7 +1586,7 @@ namespace WebForProductQuote
             fquoteTable.Rows[0].Borders.Top.Visible = true;
             //the foot of the table
             int ij = 0;
-            for (int r = 0; r < fquoteTable.Rows.Count; r++)
+            for (int r = productRows; r < fquoteTable.Rows.Count; r++)
             {
                 if (ij < values.Length)
                 {
@@ -1777,7 +1827,7 @@ namespace WebForProductQuote
 
                 }
             }
-            System.Drawing.Image image = new System.Drawing.Bitmap(filename);
+            System.Drawing.Image image = new System.Drawing.Bitmap(filename.Replace('\\', Path.DirectorySeparatorChar));
             float width;
             float height;
             // Pixels are converted to points at 72 per inch. Example: 300 px at 96 dpi is 225 pt.
