@@ -46,7 +46,7 @@ namespace Act4QuoteWeb
             msgs.Attachments.Add(new System.Net.Mail.Attachment(attachment));
 
 
-            string imgdir = System.IO.Path.GetDirectoryName(citem.imagePath);
+            string imgdir = ConfigManager.imgPath;
             string emldir = imgdir + "\\" + subject + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
             MailUtility.Save(msgs, emldir, true);
 

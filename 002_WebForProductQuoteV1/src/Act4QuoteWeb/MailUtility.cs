@@ -27,6 +27,18 @@ namespace Act4QuoteWeb
                 // signature or the invoke fails.
                 var assembly = typeof(SmtpClient).Assembly;
                 var mailWriterType = assembly.GetType("System.Net.Mail.MailWriter");
+                if (mailWriterType == null)
+                {
+                    // Mono has no MailWriter: SmtpClient's pickup folder writes the same message
+                    // by public API, and that file is copied in after the header.
+                    string pickup = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    Directory.CreateDirectory(pickup);
+                    new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = pickup }.Send(message);
+                    using (var written = File.OpenRead(Directory.GetFiles(pickup)[0]))
+                        written.CopyTo(filestream);
+                    Directory.Delete(pickup, true);
+                    return;
+                }
 
                 var mailWriterContructor = mailWriterType.GetConstructor(
                     BindingFlags.Instance | BindingFlags.NonPublic,

@@ -39,7 +39,8 @@ namespace WebForProductQuoteV1
             _actapp.Framework.Opportunities.GetOpportunitiesByID(null, oprIDList);
 
            
-            TextBoxSubject.Text = _actapp.Framework.CurrentUser.Contact.Company + " " + context.Session["QuotNum"] + " document attached";
+            if (!IsPostBack)
+                TextBoxSubject.Text = _actapp.Framework.CurrentUser.Contact.Company + " " + context.Session["QuotNum"] + " document attached";
                         
             string userEmail = _actapp.Framework.CurrentUser.Contact.ValidEmailAddress;
             TextBox_from.Text = userEmail;
@@ -50,8 +51,11 @@ namespace WebForProductQuoteV1
             ContactList cList = _actapp.Framework.Contacts.GetContactsByID(null, contIDList);
             // Assumes the current contact ID resolves to at least one contact.
             con = cList[0];
-            TextBoxTo.Text = con.ValidEmailAddress;
-            TextBoxBody.Text = cItem.emailBody;
+            if (!IsPostBack)
+            {
+                TextBoxTo.Text = con.ValidEmailAddress;
+                TextBoxBody.Text = cItem.emailBody;
+            }
         }
                 
         [WebMethod(EnableSession = true)]
