@@ -81,6 +81,7 @@
         </asp:UpdatePanel>
         <br />
         <asp:Button ID="btn_save" runat="server" Text="Save" OnClick="button_save_Click" />
+        <asp:Button ID="button2" runat="server" Text="Cancel" OnClick="button2_Click" />
     </form>
 </body>
 </html>

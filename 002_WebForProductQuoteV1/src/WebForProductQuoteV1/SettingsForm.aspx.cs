@@ -83,7 +83,7 @@ namespace WebForProductQuoteV1
                 dtable.Columns.Add("Tax Type", typeof(string));
                 dtable.Columns.Add("Tax Value", typeof(float));
                 dtable.Columns.Add("Default", typeof(bool));
-                Session["Q4ATaxConfig"] = dtable;
+                Session["Q4ASettingsTaxConfig"] = dtable;
             }
 
             LanguageSelector LangSel = LanguageSelector.GetInstance();
@@ -141,6 +141,11 @@ namespace WebForProductQuoteV1
                     }
 
                     cItem = cMgr.LoadConfig();
+                    if (cItem == null)
+                    {
+                        cItem = new Act4QuoteWeb.ConfigurationItem();
+                        cMgr.SaveConfig(cItem);
+                    }
 
                     if (cItem.TaxTypes != null)
                     {
@@ -257,11 +262,11 @@ namespace WebForProductQuoteV1
                 cItem = cMgr.LoadConfig();
                 imengepath = cItem.imagePath;
                 currentcontext.Session["actSession"] = imengepath;
-                footertext = cItem.footerText;
-                proffix = cItem.quoteProffix;
-                saleTaxnumber = cItem.saleTaxNumber;
-                DisclaimeTxt = cItem.disclaimerText;
-                EmailBody = cItem.emailBody;
+                footertext = Text_footer.Text;
+                proffix = Text_surffix.Text;
+                saleTaxnumber = SalesTxNumber_Text.Text;
+                DisclaimeTxt = Text_Disclaimer.Text;
+                EmailBody = Textbox_EmailBody.Text;
 
                 if (cItem == null)
                 {
@@ -295,8 +300,9 @@ namespace WebForProductQuoteV1
                 cItem.saleTaxNumber = SalesTxNumber_Text.Text;
                 cItem.disclaimerText = Text_Disclaimer.Text;
                 cItem.emailBody = Textbox_EmailBody.Text;
-                cItem.colorCode = Textbox_ColorCode.Text;
-                cItem.fontColorCode = Textbox_textColorCode.Text;
+                Page.Validate();
+                if (Validator_ColorCode.IsValid) cItem.colorCode = Textbox_ColorCode.Text;
+                if (CustomValidator1.IsValid) cItem.fontColorCode = Textbox_textColorCode.Text;
                 cItem.tableFont = DropDownList_table_font.SelectedValue.ToString();
                 cItem.titleFont = DropDownList_titlefont.SelectedValue.ToString();
                 cItem.tablefontSize = Int32.Parse(DropDownList_tablefontSize.SelectedValue.ToString());
@@ -312,7 +318,7 @@ namespace WebForProductQuoteV1
                 }
             }
 
-            dtable = Session["Q4ATaxConfig"] as DataTable;
+            dtable = Session["Q4ASettingsTaxConfig"] as DataTable;
 
             if (!Page.IsPostBack)
             {
@@ -449,7 +455,7 @@ namespace WebForProductQuoteV1
         }
         protected void OnFontColorCodeChanging(object sender, EventArgs e)
         {
-            if (Validator_ColorCode.IsValid)
+            if (CustomValidator1.IsValid)
             {
                 string[] codes = Textbox_textColorCode.Text.Split(',');
                 var R = Int32.Parse(codes[0]);
