@@ -388,12 +388,6 @@ namespace Act.Framework.Histories
             return CreateHistory(new ContactList(new[] { contact }), new GroupList(new Group[0]), new CompanyList(new Company[0]), new OpportunityList(new[] { opportunity }),
                 functionID, type, complete, start, end, regarding, details, null, Guid.Empty, Guid.Empty);
         }
-
-        /// <summary>The histories linked to a record, newest first.</summary>
-        public List<History> GetHistories(Guid recordID)
-        {
-            return db.Histories.Where(h => h.ContactIDs.Contains(recordID) || h.OpportunityIDs.Contains(recordID)).OrderByDescending(h => h.StartTime).ToList();
-        }
     }
 }
 
