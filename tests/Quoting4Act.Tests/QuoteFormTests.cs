@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -209,15 +208,10 @@ namespace Quoting4Act.Tests
             return Regex.Matches(grid, @"<tr[^>]*>\s*<td>(?:(?!</tr>)[\s\S])*?</td><td[^>]*>([^<]+)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
         }
 
-        internal static string PdfText(WebPage pdf)
+        private static string PdfText(WebPage pdf)
         {
             Assert.Equal("application/pdf", pdf.ContentType);
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, pdf.Body);
-            Process p = Process.Start(new ProcessStartInfo("pdftotext", "-layout " + file + " -") { UseShellExecute = false, RedirectStandardOutput = true });
-            string text = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return text;
+            return SettingsTests.Tool("pdftotext", "-layout {0} -", pdf.Body);
         }
     }
 }

@@ -186,7 +186,8 @@ namespace Quoting4Act.Tests
             return client.PostBack(page, D(box("Tax Type"), name, box("Tax Value"), value), target: update);
         }
 
-        private static string Tool(string exe, string args, byte[] pdf, string file = null)
+        /// <summary>Runs a poppler tool on the PDF written to a temporary file ({0} in the arguments).</summary>
+        internal static string Tool(string exe, string args, byte[] pdf, string file = null)
         {
             File.WriteAllBytes(file = file ?? Path.GetTempFileName(), pdf);
             using (Process p = Process.Start(new ProcessStartInfo(exe, string.Format(args, file)) { UseShellExecute = false, RedirectStandardOutput = true }))

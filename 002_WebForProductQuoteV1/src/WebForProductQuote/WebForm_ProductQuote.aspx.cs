@@ -572,11 +572,15 @@ namespace WebForProductQuote
         }
     #region tax grid
         /// <summary>
-        /// The checkbox column's template is not kept across postbacks, so before each render it
-        /// is added again and the grid bound.
+        /// The checkbox column's template is not kept across postbacks, so before each render of a
+        /// postback it is added again and the grid bound; the first load has both already.
         /// </summary>
         protected void Page_PreRender(object sender, EventArgs e)
         {
+            if (!Page.IsPostBack)
+            {
+                return;
+            }
             foreach (TemplateField lost in dgvTaxes.Columns.OfType<TemplateField>().ToList())
             {
                 dgvTaxes.Columns.Remove(lost);
@@ -1558,12 +1562,12 @@ namespace WebForProductQuote
             headerRow.Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
             headerRow.Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
             List<int> shown = new List<int>();
-            for (j = 0; j < gdv.Columns.Count; j++)
+            for (int col = 0; col < gdv.Columns.Count; col++)
             {
-                if (isInner ? j < tcount : !hiddenIndex.Contains(j))
+                if (isInner ? col < tcount : !hiddenIndex.Contains(col))
                 {
-                    headerRow.Cells[shown.Count].AddParagraph(dtable.Columns[j].ColumnName);
-                    shown.Add(j);
+                    headerRow.Cells[shown.Count].AddParagraph(dtable.Columns[col].ColumnName);
+                    shown.Add(col);
                 }
             }
             foreach (GridViewRow g in gdv.Rows)
@@ -1576,7 +1580,6 @@ namespace WebForProductQuote
                 }
             }
             int productRows = fquoteTable.Rows.Count;
-            j = 0;
             //add the rows
 
             for (; i < values.Length + 1; i++)
