@@ -102,11 +102,13 @@ namespace Quoting4Act.Tests
             new object[] { "$Quote #7 & more=", "Quote #7 & more" },
             new object[] { new string('q', 64), new string('q', 64) },
             new object[] { "=" + new string('q', 70), new string('q', 63) },
+            new object[] { "..\\..\\Order 1/2: desks", "..\\..\\Order 1/2: desks" },
         };
 
         /// <summary>
         /// The .eml keeps the subject as typed and leaves an empty Cc and Bcc out; the history's
         /// Regarding loses leading and trailing symbols only, and over 64 characters is cut to 63.
+        /// Whatever the subject, the draft is written in the config folder.
         /// </summary>
         [Theory]
         [MemberData(nameof(Subjects))]
@@ -121,6 +123,24 @@ namespace Quoting4Act.Tests
                 Assert.Contains("Subject: " + subject, header);
                 Assert.DoesNotContain(header, l => l.StartsWith("Cc:") || l.StartsWith("Bcc:"));
                 Assert.Equal(regarding, EmailHistory(client));
+                Assert.DoesNotContain(Directory.GetFiles(Path.Combine(site.Home, ".config"), "*.eml", SearchOption.AllDirectories), f => Path.GetDirectoryName(f) != ConfigFolder);
+            }
+        }
+
+        [Fact]
+        public void SendLeavesThePdfOutWhenTheBoxIsClearedAndReportsAFailure()
+        {
+            using (SiteClient client = site.SignInWithTrial())
+            {
+                string quoteNumber;
+                WebPage mail = OpenMailForm(client, out quoteNumber);
+                WebPage eml = client.PostBack(mail, new Dictionary<string, string> { { "CheckBoxIncludeAttachment", null } }, button: "Button_send");
+                Assert.Equal("message/rfc822", eml.ContentType);
+                Assert.DoesNotContain("application/pdf", eml.Html, StringComparison.OrdinalIgnoreCase);
+
+                WebPage failed = client.PostBack(client.Get(site.PluginUrl + "QMailForm.aspx"), new Dictionary<string, string> { { "TextBoxTo", "not an address" } }, button: "Button_send");
+                Assert.Equal("text/html", failed.ContentType);
+                Assert.Contains("alert('The specified string is not in the form required for an e-mail address.');", failed.Html);
             }
         }
     }

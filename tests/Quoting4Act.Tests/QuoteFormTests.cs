@@ -104,6 +104,18 @@ namespace Quoting4Act.Tests
         }
 
         [Fact]
+        public void AContactWithoutAPhoneOpensAndIsChosenWithAnEmptyPhone()
+        {
+            SiteClient client = site.SignInWithTrial();
+            WebPage form = site.OpenQuoteForm(client, SiteFixture.TestOpportunityID);
+            Assert.Equal("", form.Field("TextBox_phone"));
+            form = client.PostBack(form, new Dictionary<string, string> { { "DropDownList_ContactName", "c0000000-0000-0000-0000-000000000003" } }, target: "DropDownList_ContactName");
+            form = client.PostBack(form, new Dictionary<string, string> { { "DropDownList_ContactName", SiteFixture.NoPhoneContactID } }, target: "DropDownList_ContactName");
+            Assert.Equal("dana@harbour.example", form.Field("TextBox_email"));
+            Assert.Equal("", form.Field("TextBox_phone"));
+        }
+
+        [Fact]
         public void TaxRowsAreEditedDeletedAndToggledWithTheirCheckboxesKept()
         {
             SiteClient client = site.SignInWithTrial();

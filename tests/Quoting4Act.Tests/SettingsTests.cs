@@ -83,7 +83,8 @@ namespace Quoting4Act.Tests
             WebPage image = client.Get(site.PluginUrl + src);
             Assert.Equal("image/png", image.ContentType);
             Assert.Equal(png.Take(24), image.Body.Take(24));   // a PNG of 40 x 30
-            Assert.Matches(@"\n\s*1\s+0\s+image\s+40\s+30\s", Tool("pdfimages", "-list {0}", Pdf(client)));
+            // Placed at its own aspect ratio: the same x and y resolution.
+            Assert.Matches(@"\n\s*1\s+0\s+image\s+40\s+30\s+(?:\S+\s+){7}(\d+)\s+\1\s", Tool("pdfimages", "-list {0}", Pdf(client)));
         }
 
         [Fact]

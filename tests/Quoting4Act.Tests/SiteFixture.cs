@@ -53,10 +53,12 @@ namespace Quoting4Act.Tests
 
         /// <summary>The opportunity that the tests add to their copy of the demo database.</summary>
         public const string TestOpportunityID = "e0000000-0000-0000-0000-0000000000aa";
+        public const string NoPhoneContactID = "c0000000-0000-0000-0000-0000000000a9";
 
         /// <summary>
         /// The files the fixture adds to the site: the test-only trial handler, and a copy of the
-        /// demo database with an opportunity of products 100, 200 and 50 (for the calculation).
+        /// demo database with an opportunity of products 100, 200 and 50 (for the calculation)
+        /// whose first contact has no phone.
         /// </summary>
         private static string TestSiteFiles(string root, string work)
         {
@@ -64,8 +66,9 @@ namespace Quoting4Act.Tests
             Directory.CreateDirectory(Path.Combine(extra, "App_Data"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site", "TestOpenTrial.ashx"), Path.Combine(extra, "TestOpenTrial.ashx"), true);
             JObject db = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs/ActWebHost/site/App_Data/DemoDatabase.json")));
+            ((JArray)db["Contacts"]).Add(JObject.Parse(@"{ 'ID': '" + NoPhoneContactID + @"', 'FullName': 'Dana Ortiz', 'Company': 'Harbour Cafe', 'Email': 'dana@harbour.example', 'Fields': { 'City': 'Halifax' } }"));
             ((JArray)db["Opportunities"]).Add(JObject.Parse(@"{ 'ID': '" + TestOpportunityID + @"', 'Name': 'Test Calculation', 'EstimatedCloseDate': '2027-03-01T00:00:00',
-                'ContactIDs': [ 'c0000000-0000-0000-0000-000000000003', 'c0000000-0000-0000-0000-000000000004' ], 'Fields': {},
+                'ContactIDs': [ '" + NoPhoneContactID + @"', 'c0000000-0000-0000-0000-000000000003' ], 'Fields': {},
                 'Products': [
                   { 'ID': 'f0000000-0000-0000-0000-0000000000a1', 'Name': 'Taxed Exchanged', 'ItemNumber': 'T-1', 'Quantity': 1, 'Cost': 60, 'Price': 100, 'DiscountPrice': 100, 'Fields': {} },
                   { 'ID': 'f0000000-0000-0000-0000-0000000000a2', 'Name': 'Taxed Only', 'ItemNumber': 'T-2', 'Quantity': 2, 'Cost': 60, 'Price': 100, 'DiscountPrice': 100, 'Fields': {} },

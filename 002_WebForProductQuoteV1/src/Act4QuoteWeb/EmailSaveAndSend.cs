@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 
 namespace Act4QuoteWeb
@@ -41,14 +42,24 @@ namespace Act4QuoteWeb
             msgs.Subject = subject;
             msgs.IsBodyHtml = true;
 
-            msgs.Body = "<span'>" + body + "</span>";
+            msgs.Body = "<span>" + body + "</span>";
 
-            msgs.Attachments.Add(new System.Net.Mail.Attachment(attachment));
+            if (!attachment.Equals(""))
+            {
+                msgs.Attachments.Add(new System.Net.Mail.Attachment(attachment));
+            }
 
 
             string imgdir = ConfigManager.imgPath;
-            string emldir = imgdir + "\\" + subject + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
+            // The subject names the file, so a character that no file name may hold on some
+            // system, a folder separator among them, becomes '_' and the file stays in imgdir.
+            string fileSubject = string.Join("_", subject.Split(System.IO.Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|").ToArray()));
+            string emldir = imgdir + "\\" + fileSubject + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
             MailUtility.Save(msgs, emldir, true);
+            // Disposing the attachments closes the PDF's file stream; the message's own Dispose
+            // does not do that everywhere (Mono).
+            msgs.Attachments.Dispose();
+            msgs.Dispose();
 
             return emldir;
         }

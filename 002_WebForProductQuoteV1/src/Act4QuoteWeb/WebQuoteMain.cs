@@ -40,8 +40,10 @@ namespace Act4QuoteWeb
                     item.Items.Add("Quote", "Opportunity Quote", ActionType.Method, "var link = window.location.href; link.toLowerCase().indexOf('opportunitydetail') > 0 ? window.open('" + quotationURL + "', 'Quote','scrollbars=1,resizable=1,height=800,width=1206') : alert('Please switch to opportunity detail view to load the quote form');", true);                    
                 }
                 // Add throws if the key exists, so this relies on Init running once per session.
-                session.ACTSession.Add("New_ActSession_Manager", _actSMgr);
-                session.ACTSession.Add("CurrentViewName", _actSMgr.CurrentView);
+                // The static property is shared by every session, so the session stores its own
+                // manager, not what another session's Init may have just put there.
+                session.ACTSession.Add("New_ActSession_Manager", session);
+                session.ACTSession.Add("CurrentViewName", session.CurrentView);
                                
             }            
 

@@ -287,7 +287,7 @@ namespace WebForProductQuote
                 Contact con1 = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
                 oppCon = con1;
                 TextBox_email.Text = con1.ValidEmailAddress;
-                TextBox_phone.Text = menty2.GetValue(con1).ToString();
+                TextBox_phone.Text = GetObjectValue(menty2.GetValue(con1));
                 TextBox_RecordManager.Text = _actApp.Framework.CurrentUser.Contact.FullName;
                 CustomEntityList<OpportunityProduct> list1 = _opp.GetProducts(null);
                 dtable.Columns.Add(lang.GetString("Quantity"));
@@ -521,10 +521,6 @@ namespace WebForProductQuote
                 {
                     dtable = (DataTable)Session["dtable"];
                     citem = confMgr.LoadConfig();
-                    // Each postback that takes this branch reads, increments and saves the shared
-                    // counter in config.
-                    citem.quoteNumberConf = citem.quoteNumberConf + 1;
-                    confMgr.SaveConfig(citem);
                     GridView_product.AutoGenerateColumns = false;
                     foreach (DataColumn col in dtable.Columns)
                     {
@@ -713,8 +709,6 @@ namespace WebForProductQuote
                 gdv = (GridView)Session["dgv"];
             }
             citem = confMgr.LoadConfig();
-            // Both preview and save move the config counter forward here.
-            citem.quoteNumberConf = citem.quoteNumberConf + 1;
             citem.showgridLine = CheckBox_showGridLine.Checked;
             citem.hasExchange = CheckBox_includeForeignExchange.Checked;
             TextBox_exchangePercent.Enabled = CheckBox_includeForeignExchange.Checked;
@@ -732,8 +726,8 @@ namespace WebForProductQuote
             }
             if(string.IsNullOrEmpty(GetObjectValue(quoteNumberField.GetValue(_opp))))
             {
-                // When the opportunity has no quote number yet, the counter moves forward a second
-                // time in the same call.
+                // When the opportunity has no quote number yet, the preview or save gives out the
+                // shown number, so the counter moves on once in this call.
                 citem.quoteNumberConf = citem.quoteNumberConf + 1;
                 }
             confMgr.SaveConfig(citem);
@@ -1028,7 +1022,7 @@ namespace WebForProductQuote
                                 {
                                     // Rows with an empty product name are skipped. Text is stored
                                     // as decimal when it parses, then as int, otherwise as a
-                                    // string. Per-field errors are ignored.
+                                    // string. A field that fails is reported by the outer catch.
                                     if (!g.Cells[colName(g, lang.GetString("Name"))].Text.ToString().Equals(""))
                                     {
                                         decimal number = 0.0m;
@@ -1047,8 +1041,10 @@ namespace WebForProductQuote
                                         }
                                      }
                                 }
-                                catch (Exception ex)
-                                { }
+                                catch (Exception)
+                                {
+                                    throw;
+                                }
 
                             }
 
@@ -1202,7 +1198,9 @@ namespace WebForProductQuote
                 MigraDocCore.DocumentObjectModel.Shapes.Image img = headPar.AddImage(ImageSource.FromFile(citem.imagePath));
                 tab.Columns[0].LeftPadding = 0.0;
 
-                double? presentingfactor = CalculateImageScaling(citem.imagePath, (float)tab.Columns[0].Width, (float)tab.Rows[0].Height);
+                // The row has no height of its own and grows with the logo, so only the width
+                // bounds it.
+                double? presentingfactor = CalculateImageScaling(citem.imagePath, (float)tab.Columns[0].Width, tab.Rows[0].Height.IsEmpty ? float.MaxValue : (float)tab.Rows[0].Height);
                 if (presentingfactor != null)
                 {
                     img.ScaleHeight = (double)presentingfactor;
@@ -1802,7 +1800,7 @@ namespace WebForProductQuote
             Guid id = new Guid(DropDownList_ContactName.SelectedItem.Value);
             Contact con1 = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
             TextBox_email.Text = con1.ValidEmailAddress;
-            TextBox_phone.Text = menty2.GetValue(con1).ToString();
+            TextBox_phone.Text = GetObjectValue(menty2.GetValue(con1));
             TextBox_RecordManager.Text = _actApp.Framework.CurrentUser.Contact.FullName;
             oppCon = con1;
 
@@ -1839,6 +1837,7 @@ namespace WebForProductQuote
 
             width = image.Width * conversionX;
             height = image.Height * conversionY;
+            image.Dispose();
             // An image that fits both ways is not scaled, and null means leave it at its own size.
             if (height < colHeight && width < colwidth)
             {

@@ -49,9 +49,8 @@ namespace WebForProductQuoteV1
                     Response.ContentType = "message/rfc822";
                 }
                 
-                // The name goes into the header unquoted, so a name containing a semicolon or
-                // space may be split by the browser.
-                Response.AddHeader("Content-Disposition", "attachment; filename=" + fileName + ";");
+                // The name is quoted, so a name containing a semicolon or space stays whole.
+                Response.AddHeader("Content-Disposition", "attachment; filename=\"" + fileName + "\"");
                 Response.TransmitFile(fileLocation);
             }
             Response.Flush();

@@ -35,10 +35,11 @@ namespace WebForProductQuoteV1
                 String image = context.Request.QueryString["img"];
 
                 // Image.FromFile keeps the file locked until the image is disposed.
-                System.Drawing.Image originalBMP = System.Drawing.Image.FromFile(picLocation.Replace('\\', System.IO.Path.DirectorySeparatorChar));
-
-                context.Response.ContentType = "image/png";
-                originalBMP.Save(context.Response.OutputStream, ImageFormat.Png);
+                using (System.Drawing.Image originalBMP = System.Drawing.Image.FromFile(picLocation.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
+                {
+                    context.Response.ContentType = "image/png";
+                    originalBMP.Save(context.Response.OutputStream, ImageFormat.Png);
+                }
             }
         }
 

@@ -37,7 +37,7 @@
                 <td><asp:TextBox ID="TextBoxBody" runat="server" TextMode="MultiLine" Rows="12" Columns="60" /></td>
             </tr>
         </table>
-        <asp:CheckBox ID="CheckBoxIncludeAttachment" runat="server" Text="Include Attachment" OnCheckedChanged="CheckBoxIncludeAttachment_CheckedChanged" />
+        <asp:CheckBox ID="CheckBoxIncludeAttachment" runat="server" Text="Include Attachment" Checked="true" OnCheckedChanged="CheckBoxIncludeAttachment_CheckedChanged" />
         <br />
         <asp:Button ID="Button_cancel" runat="server" Text="Cancel" OnClick="Button_cancel_Click" />
         <asp:Button ID="Button_send" runat="server" Text="Send" OnClick="Button_send_Click" />

@@ -90,6 +90,10 @@ namespace WebForProductQuoteV1
                 {
                     attachmentpath = (String)this.Session["attachmentpath"];
                 }
+                if (!CheckBoxIncludeAttachment.Checked)
+                {
+                    attachmentpath = "";
+                }
                 EmailSaveAndSend e_s = new EmailSaveAndSend(cItem, fromEmailAddress, toEmailAddress, ccEmailAddress, bccEmailAddress, emailSubject,
                    body, attachmentpath);
                 SaveToActHistory h_s = new SaveToActHistory(con, _actapp, con.FullName, toEmailAddress, emailSubject, body, "", "E-mail sent");
@@ -102,8 +106,9 @@ namespace WebForProductQuoteV1
                 context.Session["filename"] = filename;
                ((System.Web.UI.Page)this).Response.Redirect("FileDownLoad.ashx?file="+filename);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ClientScript.RegisterStartupScript(typeof(Act.Web.Framework.Page), "sendFailed", "alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');", true);
             }
             hasAttachment = true;
             

@@ -260,7 +260,7 @@ namespace WebForProductQuoteV1
             else
             {
                 cItem = cMgr.LoadConfig();
-                imengepath = cItem.imagePath;
+                imengepath = cItem?.imagePath ?? "";
                 currentcontext.Session["actSession"] = imengepath;
                 footertext = Text_footer.Text;
                 proffix = Text_surffix.Text;
@@ -526,7 +526,7 @@ namespace WebForProductQuoteV1
                 cMgr.SaveConfig(cItem);
             }
             cItem.titlefontSize = Int32.Parse(DropDownList_titalfontSize.SelectedItem.ToString());
-            if (string.IsNullOrEmpty(cItem.tableFont))
+            if (string.IsNullOrEmpty(cItem.titleFont))
             {
                 cItem.titlefontSize = 9;
                 cMgr.SaveConfig(cItem);
