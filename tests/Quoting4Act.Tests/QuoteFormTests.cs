@@ -154,6 +154,26 @@ namespace Quoting4Act.Tests
         }
 
         [Fact]
+        public void AQuoteNumberWithSlashesStillGivesItsPdf()
+        {
+            SiteClient client = site.SignInWithTrial();
+            WebPage form = site.OpenQuoteForm(client);
+            WebPage pdf = client.PostBack(form, new Dictionary<string, string> { { "CheckBox_tSave", "on" }, { "TextBox_QuoteNumber", "QT/2026/5" } }, button: "btnPreview");
+            Assert.Equal("application/pdf", pdf.ContentType);
+            Assert.Contains("Quote#: QT/2026/5", PdfText(pdf));
+        }
+
+        [Fact]
+        public void APdfSellsToTheContactsWholeAddressWhenTheUserLacksAPart()
+        {
+            // sam has no Address 2, Alice has "Unit 5": it stands under Sold To and Ship To.
+            SiteClient client = site.SignInWithTrial("sam");
+            WebPage form = site.OpenQuoteForm(client);
+            string pdf = PdfText(client.PostBack(form, new Dictionary<string, string> { { "CheckBox_tSave", "on" } }, button: "btnPreview"));
+            Assert.Equal(2, Regex.Matches(pdf, "Unit 5").Count);
+        }
+
+        [Fact]
         public void SaveWritesTheQuoteToTheOpportunityAndItsHistoriesAndReopensIt()
         {
             SiteClient client = site.SignInWithTrial();

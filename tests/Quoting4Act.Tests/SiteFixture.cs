@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -58,7 +59,7 @@ namespace Quoting4Act.Tests
         /// <summary>
         /// The files the fixture adds to the site: the test-only trial handler, and a copy of the
         /// demo database with an opportunity of products 100, 200 and 50 (for the calculation)
-        /// whose first contact has no phone.
+        /// whose first contact has no phone, and the user sam has no Address 2.
         /// </summary>
         private static string TestSiteFiles(string root, string work)
         {
@@ -66,6 +67,7 @@ namespace Quoting4Act.Tests
             Directory.CreateDirectory(Path.Combine(extra, "App_Data"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site", "TestOpenTrial.ashx"), Path.Combine(extra, "TestOpenTrial.ashx"), true);
             JObject db = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs/ActWebHost/site/App_Data/DemoDatabase.json")));
+            ((JObject)db["Contacts"].First(c => (string)c["FullName"] == "Sam Baker")["Fields"]).Remove("Address 2");
             ((JArray)db["Contacts"]).Add(JObject.Parse(@"{ 'ID': '" + NoPhoneContactID + @"', 'FullName': 'Dana Ortiz', 'Company': 'Harbour Cafe', 'Email': 'dana@harbour.example', 'Fields': { 'City': 'Halifax' } }"));
             ((JArray)db["Opportunities"]).Add(JObject.Parse(@"{ 'ID': '" + TestOpportunityID + @"', 'Name': 'Test Calculation', 'EstimatedCloseDate': '2027-03-01T00:00:00',
                 'ContactIDs': [ '" + NoPhoneContactID + @"', 'c0000000-0000-0000-0000-000000000003' ], 'Fields': {},

@@ -1127,14 +1127,14 @@ namespace WebForProductQuote
 
                     if ((index % 2 > 0) || index == 0)
                     {
-                        useraddress += test.GetValue(_actApp.Framework.CurrentUser.Contact).ToString() + "\n";
-                        coneaddress += test.GetValue(oppCon).ToString() + "\n";
+                        useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + "\n";
+                        coneaddress += GetObjectValue(test.GetValue(oppCon)) + "\n";
 
                     }
                     else
                     {
-                        useraddress += test.GetValue(_actApp.Framework.CurrentUser.Contact).ToString() + ", ";
-                        coneaddress += test.GetValue(oppCon).ToString() + ", ";
+                        useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + ", ";
+                        coneaddress += GetObjectValue(test.GetValue(oppCon)) + ", ";
                     }
                 }
                 catch (Exception ex)
@@ -1324,7 +1324,9 @@ namespace WebForProductQuote
              // The file name has a second-precision timestamp in a 12-hour clock ("hh"), so the
              // same quote saved at 1 and 13 o'clock within the same minute and second gets the
              // same name.
-             fileName= lang.GetString("QuoteDescriptor")+"_"+QNumber+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
+             // The quote number is typed text, so a character that no file name may hold, a
+             // folder separator among them, becomes '_' here and the PDF stays in its folder.
+             fileName= lang.GetString("QuoteDescriptor")+"_"+string.Join("_", QNumber.Split(System.IO.Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|").ToArray()))+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
             // The PDF is written under ConfigManager.imgPath, the folder that Page_Load purges of
             // files older than two days.
             pdfRenderer.Save(ConfigManager.imgPath + "\\" + fileName);
