@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Web;
 
 namespace Act4QuoteWeb
@@ -51,10 +50,7 @@ namespace Act4QuoteWeb
 
 
             string imgdir = ConfigManager.imgPath;
-            // The subject names the file, so a character that no file name may hold on some
-            // system, a folder separator among them, becomes '_' and the file stays in imgdir.
-            string fileSubject = string.Join("_", subject.Split(System.IO.Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|").ToArray()));
-            string emldir = imgdir + "\\" + fileSubject + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
+            string emldir = imgdir + "\\" + ConfigManager.FileNamePart(subject) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
             MailUtility.Save(msgs, emldir, true);
             // Disposing the attachments closes the PDF's file stream; the message's own Dispose
             // does not do that everywhere (Mono).

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Act.Framework;
 
@@ -34,6 +35,15 @@ namespace Act4QuoteWeb
             }
             imgPath = folderPath + "\\" + DatabaseNamePath + "\\" + UsernamePath;
             sConfigPath = System.IO.Path.Combine(imgPath, sConfigFileName);
+        }
+        /// <summary>
+        /// Typed text (an e-mail subject, a quote number) made fit to name a file in imgPath: a
+        /// character that no file name may hold on some system, a folder separator among them,
+        /// becomes '_', so the file stays in imgPath.
+        /// </summary>
+        public static string FileNamePart(string text)
+        {
+            return string.Join("_", text.Split(System.IO.Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|").ToArray()));
         }
         public ConfigurationItem LoadConfig()
         {

@@ -1324,9 +1324,7 @@ namespace WebForProductQuote
              // The file name has a second-precision timestamp in a 12-hour clock ("hh"), so the
              // same quote saved at 1 and 13 o'clock within the same minute and second gets the
              // same name.
-             // The quote number is typed text, so a character that no file name may hold, a
-             // folder separator among them, becomes '_' here and the PDF stays in its folder.
-             fileName= lang.GetString("QuoteDescriptor")+"_"+string.Join("_", QNumber.Split(System.IO.Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|").ToArray()))+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
+             fileName= lang.GetString("QuoteDescriptor")+"_"+ConfigManager.FileNamePart(QNumber)+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
             // The PDF is written under ConfigManager.imgPath, the folder that Page_Load purges of
             // files older than two days.
             pdfRenderer.Save(ConfigManager.imgPath + "\\" + fileName);
