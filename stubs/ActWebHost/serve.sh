@@ -14,16 +14,16 @@ config=${Q4A_CONFIGURATION:-Release}
 run=$site.run
 
 if [ "${Q4A_NO_BUILD:-0}" != 1 ]; then
-  dotnet build "$root/002_WebForProductQuoteV1/Act4QuoteWeb.csproj" -c "$config" -nologo -v q
+  dotnet build "$root/Act4QuoteWeb/Act4QuoteWeb.csproj" -c "$config" -nologo -v q
   dotnet build "$root/stubs/ActWebHost/ActWebHost.csproj" -c "$config" -nologo -v q
 fi
 
 rm -rf "$site" "$run"
 mkdir -p "$site/bin" "$site/Plugins/Act4QuoteWeb" "$run/tmp"
 cp -r "$root/stubs/ActWebHost/site/." "$site/"
-cp -r "$root/002_WebForProductQuoteV1/bin/$config/net48/." "$site/bin/"
+cp -r "$root/Act4QuoteWeb/bin/$config/net48/." "$site/bin/"
 cp "$root/stubs/ActWebHost/bin/$config/net48/ActWebHost.dll" "$site/bin/"
-find "$root/002_WebForProductQuoteV1/src" \( -name '*.aspx' -o -name '*.ashx' \) -exec cp {} "$site/Plugins/Act4QuoteWeb/" \;
+find "$root/Act4QuoteWeb/src" \( -name '*.aspx' -o -name '*.ashx' \) -exec cp {} "$site/Plugins/Act4QuoteWeb/" \;
 # The plug-in opens both ../Plugins/... and ../plugins/...; paths are case-sensitive here.
 ln -s Plugins "$site/plugins"
 if [ -n "${Q4A_SITE_EXTRA:-}" ]; then cp -r "$Q4A_SITE_EXTRA/." "$site/"; fi
