@@ -67,13 +67,13 @@ namespace WebForProductQuote
             set;
         }
 
-        Act.Framework.Histories.HistoryType histype
+        Act.Framework.Histories.HistoryType attachmentHistoryType
         {
             get;
             set;
         }
 
-        public Act.Framework.Histories.HistoryType rhistype
+        public Act.Framework.Histories.HistoryType quoteHistoryType
         {
             get;
             set;
@@ -245,7 +245,7 @@ namespace WebForProductQuote
             
             oppConList=_opp.GetContacts(null);
             TextBox_opportunityName.Text = _opp.Name;
-            ListItem[] con = new ListItem[oppConList.Count];
+            ListItem[] contactItems = new ListItem[oppConList.Count];
             int dex = 0;
             dtable = new DataTable();
             string selectedContact = DropDownList_ContactName.SelectedValue;
@@ -254,10 +254,10 @@ namespace WebForProductQuote
             {
                 string _conID = _oppCon.ID.ToString();
                 string _conName = _oppCon.FullName;
-                con[dex] = new ListItem(_conName, _conID); ;
+                contactItems[dex] = new ListItem(_conName, _conID);
                 dex++;
             }
-            DropDownList_ContactName.Items.AddRange(con);
+            DropDownList_ContactName.Items.AddRange(contactItems);
             // All product, grid and quote work needs at least one contact. Without one, both
             // calculate and save are disabled.
             if (DropDownList_ContactName.Items.Count > 0)
@@ -265,31 +265,31 @@ namespace WebForProductQuote
                 // A postback keeps the contact the user chose.
                 DropDownList_ContactName.SelectedValue = IsPostBack && DropDownList_ContactName.Items.FindByValue(selectedContact) != null ? selectedContact : DropDownList_ContactName.Items[0].Value;
                
-                Act.Framework.Histories.HistoryType [] _h = _actApp.Framework.Histories.GetHistoryTypes();
+                Act.Framework.Histories.HistoryType [] historyTypes = _actApp.Framework.Histories.GetHistoryTypes();
                 // The first history type is the default for the attachment record. The quote type
                 // is the last one whose name contains the localized quote descriptor.
-                if (_h.Length > 0) { histype = _h[0]; }
-                foreach (Act.Framework.Histories.HistoryType h in _h)
+                if (historyTypes.Length > 0) { attachmentHistoryType = historyTypes[0]; }
+                foreach (Act.Framework.Histories.HistoryType h in historyTypes)
                 {
                     if (h.Name.ToLower().Contains(lang.GetString("QuoteDescriptor").ToLower()))
                     {
-                        rhistype = h;
+                        quoteHistoryType = h;
                     }
                 }
 
                 // The PHONE descriptor is assumed to exist. If FirstOrDefault returns null, the
                 // call below throws.
-                MutableEntityFieldDescriptor menty2 = (from F in _actApp.Framework.Contacts.GetMutableEntityFieldDescriptors()
-                                                       where F.Alias == "PHONE"
-                                                       select F).FirstOrDefault();
+                MutableEntityFieldDescriptor phoneField = (from F in _actApp.Framework.Contacts.GetMutableEntityFieldDescriptors()
+                                                           where F.Alias == "PHONE"
+                                                           select F).FirstOrDefault();
 
                 Guid id = new Guid(DropDownList_ContactName.SelectedItem.Value);
-                Contact con1 = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
-                oppCon = con1;
-                TextBox_email.Text = con1.ValidEmailAddress;
-                TextBox_phone.Text = GetObjectValue(menty2.GetValue(con1));
+                Contact contact = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
+                oppCon = contact;
+                TextBox_email.Text = contact.ValidEmailAddress;
+                TextBox_phone.Text = GetObjectValue(phoneField.GetValue(contact));
                 TextBox_RecordManager.Text = _actApp.Framework.CurrentUser.Contact.FullName;
-                CustomEntityList<OpportunityProduct> list1 = _opp.GetProducts(null);
+                CustomEntityList<OpportunityProduct> products = _opp.GetProducts(null);
                 dtable.Columns.Add(lang.GetString("Quantity"));
                 dtable.Columns.Add(lang.GetString("Name"));
                 dtable.Columns.Add(lang.GetString("Item_Number"));
@@ -304,10 +304,9 @@ namespace WebForProductQuote
                 // the literal name.
                 dtable.Columns.Add(new DataColumn("Deposit Override", typeof(bool)));
 
-                MutableEntityManager mem1 = _actApp.Framework.Products;
-            mem1.GetFieldDescriptors();
+                _actApp.Framework.Products.GetFieldDescriptors();
 
-                foreach (OpportunityProduct _op in list1)
+                foreach (OpportunityProduct _op in products)
                 {  
                     DataRow newrow = dtable.NewRow();
                     newrow[lang.GetString("Quantity")] = Convert.ToInt32(_op.Quantity);
@@ -401,25 +400,25 @@ namespace WebForProductQuote
                     {
                         try
                         {
-                            MutableEntityFieldDescriptor test = (from F in list
-                                                                 where F.Alias == key
-                                                                 select F).FirstOrDefault();
+                            MutableEntityFieldDescriptor addressField = (from F in list
+                                                                         where F.Alias == key
+                                                                         select F).FirstOrDefault();
 
                             // The address parts join as ADDRESS_1, new line, ADDRESS_2, new line,
                             // CITY ", " STATE, new line, ZIP_CODE ", ".
                             if ((index % 2 > 0) || index == 0)
                             {
-                                useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + "\n";
-                                coneaddress += GetObjectValue(test.GetValue(oppCon)) + "\n";
+                                useraddress += GetObjectValue(addressField.GetValue(_actApp.Framework.CurrentUser.Contact)) + "\n";
+                                coneaddress += GetObjectValue(addressField.GetValue(oppCon)) + "\n";
 
                             }
                             else
                             {
-                                useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + ", ";
-                                coneaddress += GetObjectValue(test.GetValue(oppCon)) + ", ";
+                                useraddress += GetObjectValue(addressField.GetValue(_actApp.Framework.CurrentUser.Contact)) + ", ";
+                                coneaddress += GetObjectValue(addressField.GetValue(oppCon)) + ", ";
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             useraddress = useraddress??"";
                             coneaddress = coneaddress??"";
@@ -432,12 +431,6 @@ namespace WebForProductQuote
                     {
                     TextBox_ShipTo.Text = coneaddress;
                         }
-                    MutableEntityFieldDescriptor menty = (from F in list
-                                                          where F.Alias == "PHONE"
-                                                          select F).FirstOrDefault();
-                    //email
-                    string _email = _actApp.Framework.CurrentUser.Contact.ValidEmailAddress;
-                    string _phone = GetObjectValue(menty.GetValue(_actApp.Framework.CurrentUser.Contact));
                     TextBox_shippCompanyName.Text = oppCon.Company;
                    TextBox_shipName.Text = oppCon.FullName;
                    
@@ -445,41 +438,36 @@ namespace WebForProductQuote
                     // address, e-mail and phone that starts with a line break.
                     TextBox_ShipTo.Text = Environment.NewLine + coneaddress + Environment.NewLine + oppCon.ValidEmailAddress + Environment.NewLine + TextBox_phone.Text;
 
-                    int num = citem.quoteNumberConf;
-                    string temp = num.ToString();
+                    string counter = citem.quoteNumberConf.ToString();
                     //generate quote number
-                    object tempp1 = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "quote number").GetValue(_opp);
+                    object storedQuoteNumber = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "quote number").GetValue(_opp);
 
                     // With no quote number stored on the opportunity, a new one is built from the
                     // config counter. Otherwise the stored currency, deposit date, taxes, shipping
                     // and per-product flags are loaded back.
-                    if (string.IsNullOrEmpty(this.GetFieldValue<string>(tempp1)))
+                    if (string.IsNullOrEmpty(this.GetFieldValue<string>(storedQuoteNumber)))
                     {
-                        num = citem.quoteNumberConf;
-                        temp = num.ToString();
                         // PadLeft to Length + 3 always adds exactly three leading zeros. Example:
                         // prefix "Q" and counter 42 give "Q_00042".
-                        TextBox_QuoteNumber.Text = citem.quoteProffix + "_" + temp.PadLeft(temp.Length + 3, '0');
+                        TextBox_QuoteNumber.Text = citem.quoteProffix + "_" + counter.PadLeft(counter.Length + 3, '0');
                     }
                     else
                     {
-                        num = citem.quoteNumberConf;
-                        temp = num.ToString();
-                        TextBox_QuoteNumber.Text = this.GetFieldValue<string>(tempp1);
+                        TextBox_QuoteNumber.Text = this.GetFieldValue<string>(storedQuoteNumber);
                         TextBox_currency.Text = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "quote currency")?.GetValue(_opp)?.ToString();
-                        object deposit1 = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "deposit required")?.GetValue(_opp);
-                        if (deposit1 != null)
+                        object depositDate = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "deposit required")?.GetValue(_opp);
+                        if (depositDate != null)
                         {
-                            Calendar_depositUntil.SelectedDate = (DateTime)deposit1;
+                            Calendar_depositUntil.SelectedDate = (DateTime)depositDate;
 
                         }
-                        string tempp = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "applicable taxes")?.GetValue(_opp)?.ToString();
-                        if (!string.IsNullOrEmpty(tempp))
+                        string applicableTaxes = _actApp.Framework.Opportunities.GetMutableEntityFieldDescriptors().FirstOrDefault(x => x.DisplayName.ToLower() == "applicable taxes")?.GetValue(_opp)?.ToString();
+                        if (!string.IsNullOrEmpty(applicableTaxes))
                         {
                             // Applicable taxes are stored as names joined by ';'. A tax row stays
                             // enabled only if its name is in that list, and matching is exact and
                             // case-sensitive.
-                            string[] split = tempp.Split(';');
+                            string[] split = applicableTaxes.Split(';');
                             foreach (DataRow r in dTableTaxes.Rows)
                             {
                                string tname= r[1]?.ToString();
@@ -494,22 +482,20 @@ namespace WebForProductQuote
                             }
 
                         }
-                        object objtemp;
-                        objtemp = _opp.Fields["Shipping Cost", FieldNameType.Display];
-                        TextBox_shipping.Text = objtemp?.ToString();
+                        TextBox_shipping.Text = _opp.Fields["Shipping Cost", FieldNameType.Display]?.ToString();
 
                         //products
-                        CustomEntityList<OpportunityProduct> list2 = _opp.GetProducts();
-                        if (list2 != null)
+                        CustomEntityList<OpportunityProduct> storedProducts = _opp.GetProducts();
+                        if (storedProducts != null)
                         {
                             // Stored flags are matched to grid rows by position, so the product
                             // order from GetProducts must match the order used to build dtable.
-                            for (int r = 0; r < list2.Count; r++)
+                            for (int r = 0; r < storedProducts.Count; r++)
                             {
-                                OpportunityProduct _pp = list2[r];
-                                dtable.Rows[r][lang.GetString("Tax_Included")] = _pp.Fields["Tax Included", FieldNameType.Display];
-                                dtable.Rows[r][lang.GetString("Apply_foreign_exchange")] = _pp.Fields["Apply Foreign Exchange", FieldNameType.Display];
-                                dtable.Rows[r]["Deposit Override"] = _pp.Fields["Deposit Override", FieldNameType.Display];
+                                OpportunityProduct product = storedProducts[r];
+                                dtable.Rows[r][lang.GetString("Tax_Included")] = product.Fields["Tax Included", FieldNameType.Display];
+                                dtable.Rows[r][lang.GetString("Apply_foreign_exchange")] = product.Fields["Apply Foreign Exchange", FieldNameType.Display];
+                                dtable.Rows[r]["Deposit Override"] = product.Fields["Deposit Override", FieldNameType.Display];
                             }
                         }
                         BindGrid();
@@ -547,11 +533,10 @@ namespace WebForProductQuote
                     GridView_product.AllowSorting = true;
 
                     Session["dgv"] = GridView_product;
-                    int numm = citem.quoteNumberConf;
-                    string tempp = numm.ToString();
+                    string counter = citem.quoteNumberConf.ToString();
                     if (TextBox_QuoteNumber.Text.Equals(""))
                     {
-                        TextBox_QuoteNumber.Text = citem.quoteProffix + "_" + tempp.PadLeft(tempp.Length + 3, '0');
+                        TextBox_QuoteNumber.Text = citem.quoteProffix + "_" + counter.PadLeft(counter.Length + 3, '0');
 
                     }
                 }
@@ -632,10 +617,10 @@ namespace WebForProductQuote
                 int index = row.RowIndex;
                 // The selected row's Enabled flag is flipped. DBNull or null cells are left as
                 // they are.
-                object checkbox1 = dTableTaxes.Rows[index][3];
-                if (checkbox1 != null && checkbox1.GetType() != typeof(DBNull))
+                object enabledValue = dTableTaxes.Rows[index][3];
+                if (enabledValue != null && enabledValue.GetType() != typeof(DBNull))
                 {
-                    bool check = Convert.ToBoolean(checkbox1);
+                    bool check = Convert.ToBoolean(enabledValue);
                     dTableTaxes.Rows[index][3] = !check;
                 }
             }          
@@ -740,21 +725,21 @@ namespace WebForProductQuote
                  string tax = "";
                 foreach (DataRow r in dTableTaxes.Rows)
                 {
-                    bool obj = false;
+                    bool enabled = false;
                     // DBNull is not null, so a row whose Enabled cell is DBNull fails the cast
                     // below.
                     if (r[3] != null)
                     {
-                        obj = (bool)r[3];
+                        enabled = (bool)r[3];
                     }
-                    if (obj)
+                    if (enabled)
                     {
-                    string a = r[1]?.ToString();
-                    if (!string.IsNullOrEmpty(a))
+                    string taxName = r[1]?.ToString();
+                    if (!string.IsNullOrEmpty(taxName))
                     {
                         // Each enabled tax name is followed by ';', for example "GST;PST;". This
                         // is the format read back in Page_Load.
-                        tax = tax + a + ";";
+                        tax = tax + taxName + ";";
                     }
                     }
                     }
@@ -768,18 +753,18 @@ namespace WebForProductQuote
                 // The opportunity is saved before the products, and each product is then saved
                 // separately.
                 _opp.Update();
-                CustomEntityList<OpportunityProduct> list2 = _opp.GetProducts();
-                if (list2 != null)
+                CustomEntityList<OpportunityProduct> products = _opp.GetProducts();
+                if (products != null)
                 {
-                    for (int r = 0; r < list2.Count; r++)
+                    for (int r = 0; r < products.Count; r++)
                     {
-                        OpportunityProduct _pp = list2[r];
+                        OpportunityProduct product = products[r];
                         // The flags are what the user ticked in the grid's checkboxes, whose IDs
                         // are the column names.
-                        _pp.Fields["Tax Included", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Tax_Included"))).Checked;
-                        _pp.Fields["Apply Foreign Exchange", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Apply_foreign_exchange"))).Checked;
-                        _pp.Fields["Deposit Override", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl("Deposit Override")).Checked;
-                        _pp.Update();
+                        product.Fields["Tax Included", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Tax_Included"))).Checked;
+                        product.Fields["Apply Foreign Exchange", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl(lang.GetString("Apply_foreign_exchange"))).Checked;
+                        product.Fields["Deposit Override", FieldNameType.Display] = ((CheckBox)gdv.Rows[r].FindControl("Deposit Override")).Checked;
+                        product.Update();
                     }
                 }
                 
@@ -846,9 +831,9 @@ namespace WebForProductQuote
                 foreach (TableCell t in gvr.Cells)
                 {
                     Control tempControl;
-                    if (gvr.Cells[gvr.Cells.GetCellIndex(t)].Controls.Count > 0)
+                    if (t.Controls.Count > 0)
                     {
-                        tempControl = gvr.Cells[gvr.Cells.GetCellIndex(t)].Controls[0];
+                        tempControl = t.Controls[0];
                         i = gvr.Cells.GetCellIndex(t);
                         controlID = tempControl.ID;
                         cbList.Add((CheckBox)gvr.Cells[i].FindControl(controlID));
@@ -885,7 +870,7 @@ namespace WebForProductQuote
                     }
                 }
                 // Each row falls into exactly one bucket: taxed with exchange, taxed only,
-                // exchange only, or neither. The rules at 825 and 838 depend on this split.
+                // exchange only, or neither.
                 if (isfExchange | isTax)
                 {
                     if (isfExchange && isTax)
@@ -1000,10 +985,8 @@ namespace WebForProductQuote
                             if ((g.Cells[cellIndex].Controls.Count) > 0)
                             {
 
-                                CheckBox cInnerControl = new CheckBox();
-                                String cInnerControlID = cInnerControl.ID;
-                                cInnerControlID = g.Cells[cellIndex].Controls[0].ID;
-                                cInnerControl = (CheckBox)g.Cells[cellIndex].FindControl(cInnerControlID);
+                                String cInnerControlID = g.Cells[cellIndex].Controls[0].ID;
+                                CheckBox cInnerControl = (CheckBox)g.Cells[cellIndex].FindControl(cInnerControlID);
                                 if (F.DisplayName.Equals(lang.GetString("Tax_Included")))
                                 {
                                     if (cInnerControl != null && cInnerControl.Checked)
@@ -1023,21 +1006,21 @@ namespace WebForProductQuote
                                     // Rows with an empty product name are skipped. Text is stored
                                     // as decimal when it parses, then as int, otherwise as a
                                     // string. A field that fails is reported by the outer catch.
-                                    if (!g.Cells[colName(g, lang.GetString("Name"))].Text.ToString().Equals(""))
+                                    if (!g.Cells[columnIndex(g, lang.GetString("Name"))].Text.Equals(""))
                                     {
                                         decimal number = 0.0m;
                                         int number2 = 0;
-                                        if (decimal.TryParse(g.Cells[colName(g, bf.HeaderText)].Text, out number))
+                                        if (decimal.TryParse(g.Cells[columnIndex(g, bf.HeaderText)].Text, out number))
                                         {
                                             F.SetValue(entity, number);
                                         }
-                                        else if (int.TryParse(g.Cells[colName(g, bf.HeaderText)].Text, out number2))
+                                        else if (int.TryParse(g.Cells[columnIndex(g, bf.HeaderText)].Text, out number2))
                                         {
                                             F.SetValue(entity, number2);
                                         }
                                         else
                                         {
-                                            F.SetValue(entity, g.Cells[colName(g, bf.HeaderText)].Text);
+                                            F.SetValue(entity, g.Cells[columnIndex(g, bf.HeaderText)].Text);
                                         }
                                      }
                                 }
@@ -1069,7 +1052,7 @@ namespace WebForProductQuote
         /// This returns the position of the bound field whose DataField matches. If none matches,
         /// it returns the number of cells.
         /// </summary>
-        private int colName(GridViewRow row,string columnName)
+        private int columnIndex(GridViewRow row,string columnName)
         {
             int index = 0;
            
@@ -1112,32 +1095,32 @@ namespace WebForProductQuote
             doc.DefaultPageSetup.PageFormat = PageFormat.A4;
             DefineStyles(doc);
             //in the main section
-            string[] _h = new string[] { "ADDRESS_1", "ADDRESS_2", "CITY", "STATE", "ZIP_CODE" };
+            string[] _addrKeys = new string[] { "ADDRESS_1", "ADDRESS_2", "CITY", "STATE", "ZIP_CODE" };
             MutableEntityFieldDescriptor[] list = _actApp.Framework.Contacts.GetMutableEntityFieldDescriptors();
             string useraddress = "";
             string coneaddress = "";
             int index = 0;
-            foreach (string key in _h)
+            foreach (string key in _addrKeys)
             {
                 try
                 {
-                    MutableEntityFieldDescriptor test = (from F in list
-                                                         where F.Alias == key
-                                                         select F).FirstOrDefault();
+                    MutableEntityFieldDescriptor addressField = (from F in list
+                                                                 where F.Alias == key
+                                                                 select F).FirstOrDefault();
 
                     if ((index % 2 > 0) || index == 0)
                     {
-                        useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + "\n";
-                        coneaddress += GetObjectValue(test.GetValue(oppCon)) + "\n";
+                        useraddress += GetObjectValue(addressField.GetValue(_actApp.Framework.CurrentUser.Contact)) + "\n";
+                        coneaddress += GetObjectValue(addressField.GetValue(oppCon)) + "\n";
 
                     }
                     else
                     {
-                        useraddress += GetObjectValue(test.GetValue(_actApp.Framework.CurrentUser.Contact)) + ", ";
-                        coneaddress += GetObjectValue(test.GetValue(oppCon)) + ", ";
+                        useraddress += GetObjectValue(addressField.GetValue(_actApp.Framework.CurrentUser.Contact)) + ", ";
+                        coneaddress += GetObjectValue(addressField.GetValue(oppCon)) + ", ";
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     useraddress = useraddress ?? "";
                     coneaddress = coneaddress ?? "";
@@ -1150,12 +1133,10 @@ namespace WebForProductQuote
             {
                 TextBox_ShipTo.Text = coneaddress;
             }
-            MutableEntityFieldDescriptor menty = (from F in list
-                                                  where F.Alias == "PHONE"
-                                                  select F).FirstOrDefault();
-            //email
-            string _email = _actApp.Framework.CurrentUser.Contact.ValidEmailAddress;
-            string _phone = menty.GetValue(_actApp.Framework.CurrentUser.Contact)?.ToString();
+            MutableEntityFieldDescriptor phoneField = (from F in list
+                                                       where F.Alias == "PHONE"
+                                                       select F).FirstOrDefault();
+            string _phone = phoneField.GetValue(_actApp.Framework.CurrentUser.Contact)?.ToString();
             Section s = new Section();
             s.PageSetup.DifferentFirstPageHeaderFooter = false;
 
@@ -1200,11 +1181,11 @@ namespace WebForProductQuote
 
                 // The row has no height of its own and grows with the logo, so only the width
                 // bounds it.
-                double? presentingfactor = CalculateImageScaling(citem.imagePath, (float)tab.Columns[0].Width, tab.Rows[0].Height.IsEmpty ? float.MaxValue : (float)tab.Rows[0].Height);
-                if (presentingfactor != null)
+                double? scalingFactor = CalculateImageScaling(citem.imagePath, (float)tab.Columns[0].Width, tab.Rows[0].Height.IsEmpty ? float.MaxValue : (float)tab.Rows[0].Height);
+                if (scalingFactor != null)
                 {
-                    img.ScaleHeight = (double)presentingfactor;
-                    img.ScaleWidth = (double)presentingfactor;
+                    img.ScaleHeight = (double)scalingFactor;
+                    img.ScaleWidth = (double)scalingFactor;
                 }
             }
             // The sender block merges across all three columns of row 1.
@@ -1320,11 +1301,10 @@ namespace WebForProductQuote
             PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
             pdfRenderer.Document = doc;
             pdfRenderer.RenderDocument();
-            string fileName;
              // The file name has a second-precision timestamp in a 12-hour clock ("hh"), so the
              // same quote saved at 1 and 13 o'clock within the same minute and second gets the
              // same name.
-             fileName= lang.GetString("QuoteDescriptor")+"_"+ConfigManager.FileNamePart(QNumber)+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
+             string fileName = lang.GetString("QuoteDescriptor")+"_"+ConfigManager.FileNamePart(QNumber)+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
             // The PDF is written under ConfigManager.imgPath, the folder that Page_Load purges of
             // files older than two days.
             pdfRenderer.Save(ConfigManager.imgPath + "\\" + fileName);
@@ -1414,24 +1394,24 @@ namespace WebForProductQuote
             // the gap between Sold To and Ship To.
             if (headers.Length > 0)
             {
-                Row cusTomerheader = infotable.AddRow();
-                cusTomerheader.Borders.Visible = true;
+                Row headerRow = infotable.AddRow();
+                headerRow.Borders.Visible = true;
                 for (int i = 0; i < headers.Length; i++)
                 {
                     if(!string.IsNullOrEmpty(headers[i]))
                     {
                     //set the cells bg and font color
-                    cusTomerheader.Cells[i].Format.Font.Size = citem.titlefontSize;
-                    cusTomerheader.Cells[i].Format.Alignment = ParagraphAlignment.Center;
-                    cusTomerheader.Cells[i].Format.Font.Bold = true;
-                    cusTomerheader.Cells[i].Format.Font.Name = citem.titleFont;
-                    cusTomerheader.Cells[i].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                    cusTomerheader.Cells[i].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
-                    cusTomerheader.Cells[i].AddParagraph(headers[i]);
+                    headerRow.Cells[i].Format.Font.Size = citem.titlefontSize;
+                    headerRow.Cells[i].Format.Alignment = ParagraphAlignment.Center;
+                    headerRow.Cells[i].Format.Font.Bold = true;
+                    headerRow.Cells[i].Format.Font.Name = citem.titleFont;
+                    headerRow.Cells[i].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                    headerRow.Cells[i].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                    headerRow.Cells[i].AddParagraph(headers[i]);
                         }
                     else
                     {
-                        cusTomerheader.Cells[i].Borders.Visible = false;
+                        headerRow.Cells[i].Borders.Visible = false;
                     }
                 }
             }
@@ -1505,11 +1485,10 @@ namespace WebForProductQuote
             int i = 0;
             int j = 0;
             //the second column should be much wider
-            double middleColWidth = 1.00;
             // In the customer layout, column 1 (the product name) gets colWidth + 100 points and
             // the rest share what is left. Example: width 481, colWidth 96.2 and 5 visible columns
             // give (481 - 196.2) / 4 = 71.2 each.
-            middleColWidth = (pagewidth - (colWidth + 100.00)) / (gdv.Columns.Count - hiddenIndex.Length - 1);
+            double middleColWidth = (pagewidth - (colWidth + 100.00)) / (gdv.Columns.Count - hiddenIndex.Length - 1);
             //add the columns.
             foreach (object col in gdv.Columns)
             {
@@ -1586,72 +1565,72 @@ namespace WebForProductQuote
             }
             fquoteTable.Rows[0].Borders.Top.Visible = true;
             //the foot of the table
-            int ij = 0;
+            int summaryIndex = 0;
             for (int r = productRows; r < fquoteTable.Rows.Count; r++)
             {
-                if (ij < values.Length)
+                if (summaryIndex < values.Length)
                 {
-                    // cc1 and cc2 are 1-based positions counted from the right for the label cell
-                    // and the value cell of the summary block. They are reset in each branch.
-                    int cc1 = fquoteTable.Columns.Count - 3;
-                    int cc2 = fquoteTable.Columns.Count - 1;
+                    // labelColumn and valueColumn are the 1-based positions of the label cell and the
+                    // value cell of the summary block. They are reset in each branch.
+                    int labelColumn = fquoteTable.Columns.Count - 3;
+                    int valueColumn = fquoteTable.Columns.Count - 1;
                     if (checkBox_isInner.Checked)
                     {
                         // In the inner layout the label spans two cells and the value spans two
                         // cells, five and three columns from the right end.
-                        cc1 = fquoteTable.Columns.Count - 5;
-                        cc2 = fquoteTable.Columns.Count - 3;
+                        labelColumn = fquoteTable.Columns.Count - 5;
+                        valueColumn = fquoteTable.Columns.Count - 3;
 
-                        fquoteTable.Rows[r].Cells[cc1 - 1].Format.Alignment = ParagraphAlignment.Right;
-                        fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Italic = true;
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Alignment = ParagraphAlignment.Right;
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Font.Italic = true;
                         if (CheckBox_showGridLine.Checked)
                         {
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                            fquoteTable.Rows[r].Cells[labelColumn - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                            fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
                         }
-                        fquoteTable.Rows[r].Cells[cc1 - 1].AddParagraph(labels[ij]);
-                        fquoteTable.Rows[r].Cells[cc1 - 1].MergeRight = 1;
-                        fquoteTable.Rows[r].Cells[cc2 - 1].MergeRight = 1;
-                        fquoteTable.Rows[r].Cells[cc2 - 1].Format.Alignment = ParagraphAlignment.Right;
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].AddParagraph(labels[summaryIndex]);
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].MergeRight = 1;
+                        fquoteTable.Rows[r].Cells[valueColumn - 1].MergeRight = 1;
+                        fquoteTable.Rows[r].Cells[valueColumn - 1].Format.Alignment = ParagraphAlignment.Right;
                         // Any value containing '%' has its last character cut off, on the
                         // assumption that the sign is at the end.
-                        if (values[ij].Contains("%"))
+                        if (values[summaryIndex].Contains("%"))
                         {
-                            fquoteTable.Rows[r].Cells[cc2 - 1].AddParagraph(values[ij].Substring(0, values[ij].Length - 1));
+                            fquoteTable.Rows[r].Cells[valueColumn - 1].AddParagraph(values[summaryIndex].Substring(0, values[summaryIndex].Length - 1));
                         }
                         else
                         {
-                            fquoteTable.Rows[r].Cells[cc2 - 1].AddParagraph(values[ij]);
+                            fquoteTable.Rows[r].Cells[valueColumn - 1].AddParagraph(values[summaryIndex]);
                         }
                     }
                     else
                     {
                         // In the customer layout the label spans three cells ending two before the
                         // last column, and the value goes in the last column.
-                        cc1 = fquoteTable.Columns.Count - 3;
-                        cc2 = fquoteTable.Columns.Count ;
+                        labelColumn = fquoteTable.Columns.Count - 3;
+                        valueColumn = fquoteTable.Columns.Count ;
 
-                        fquoteTable.Rows[r].Cells[cc1 - 1].Format.Alignment = ParagraphAlignment.Right;
-                        fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Italic = true;
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Alignment = ParagraphAlignment.Right;
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Font.Italic = true;
                         if (CheckBox_showGridLine.Checked)
                         {
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
-                            fquoteTable.Rows[r].Cells[cc1 - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
+                            fquoteTable.Rows[r].Cells[labelColumn - 1].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(headerColor1, headerColor2, headerColor3);
+                            fquoteTable.Rows[r].Cells[labelColumn - 1].Format.Font.Color = new MigraDocCore.DocumentObjectModel.Color(fheaderColor1, fheaderColor2, fheaderColor3);
                         }
-                        fquoteTable.Rows[r].Cells[cc1 - 1].AddParagraph(labels[ij]);
-                        fquoteTable.Rows[r].Cells[cc1 - 1].MergeRight = 2;
-                        fquoteTable.Rows[r].Cells[cc2 - 1].Format.Alignment = ParagraphAlignment.Right;
-                        if (values[ij].Contains("%"))
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].AddParagraph(labels[summaryIndex]);
+                        fquoteTable.Rows[r].Cells[labelColumn - 1].MergeRight = 2;
+                        fquoteTable.Rows[r].Cells[valueColumn - 1].Format.Alignment = ParagraphAlignment.Right;
+                        if (values[summaryIndex].Contains("%"))
                         {
-                            fquoteTable.Rows[r].Cells[cc2 - 1].AddParagraph(values[ij].Substring(0, values[ij].Length - 1));
+                            fquoteTable.Rows[r].Cells[valueColumn - 1].AddParagraph(values[summaryIndex].Substring(0, values[summaryIndex].Length - 1));
                         }
                         else
                         {
-                            fquoteTable.Rows[r].Cells[cc2 - 1].AddParagraph(values[ij]);
+                            fquoteTable.Rows[r].Cells[valueColumn - 1].AddParagraph(values[summaryIndex]);
                         }
                     }
                 }
-                ij++;
+                summaryIndex++;
                 if (r == fquoteTable.Rows.Count - 1)
                 {
                     fquoteTable.Rows[r].Format.Font.Bold = true;
@@ -1709,7 +1688,6 @@ namespace WebForProductQuote
                 Act.Framework.SupplementalFiles.SupplementalFileManager files = _actApp.Framework.SupplementalFileManager;
                 Act.Framework.Histories.HistoryManager hm = _actApp.Framework.Histories;
                 Act.Framework.SupplementalFiles.Attachment cur_attach = files.CreateAttachment(Act.Framework.SupplementalFiles.AttachmentMate.AttachmentFile, filePath, fileName, false);
-                Act.Framework.Histories.HistoryType rec_type = histype;
                 _actApp.Framework.Opportunities.GetOpportunityAsOpportunityList(_opp);
                 Contact cur_user = _actApp.Framework.Contacts.GetMyRecord();
                 _actApp.Framework.Contacts.GetContactAsContactList(cur_user);
@@ -1717,7 +1695,7 @@ namespace WebForProductQuote
                                                     (cur_user,
                                                     _opp,
                                                      Guid.Empty,
-                                                    rec_type,
+                                                    attachmentHistoryType,
                                                     false,
                                                     DateTime.Now,
                                                     DateTime.Now,
@@ -1729,15 +1707,13 @@ namespace WebForProductQuote
                 hist.Attachment = cur_attach;
                 hist.Update();
                 res = hist.AttachmentFileName;
-                Act.Framework.Histories.HistoryType history = rhistype;
-                SaveToActHistory save_to_act = new SaveToActHistory
-                                               (_actApp.Framework.CurrentUser.Contact,
-                                                _actApp,
-                                                _actApp.Framework.CurrentUser.Contact.FullName,
-                                                _actApp.Framework.CurrentUser.Contact.ValidEmailAddress,
-                                                _opp.Name + ": " + QuoteNum,
-                                                _opp.Name + " Quote Created, File Name: " + fileName.ToString(),
-                                                 res, history.Name);
+                new SaveToActHistory(_actApp.Framework.CurrentUser.Contact,
+                                     _actApp,
+                                     _actApp.Framework.CurrentUser.Contact.FullName,
+                                     _actApp.Framework.CurrentUser.Contact.ValidEmailAddress,
+                                     _opp.Name + ": " + QuoteNum,
+                                     _opp.Name + " Quote Created, File Name: " + fileName,
+                                     res, quoteHistoryType.Name);
             }
             catch (Exception ex)
             {
@@ -1793,16 +1769,16 @@ namespace WebForProductQuote
         #endregion 
         protected void lst_combo_con_SelectedIndexChanged(object sender, EventArgs e)
         {
-            MutableEntityFieldDescriptor menty2 = (from F in _actApp.Framework.Contacts.GetMutableEntityFieldDescriptors()
-                                                   where F.Alias == "PHONE"
-                                                   select F).FirstOrDefault();
+            MutableEntityFieldDescriptor phoneField = (from F in _actApp.Framework.Contacts.GetMutableEntityFieldDescriptors()
+                                                       where F.Alias == "PHONE"
+                                                       select F).FirstOrDefault();
             // The selected value is the contact ID set when the list is built in Page_Load.
             Guid id = new Guid(DropDownList_ContactName.SelectedItem.Value);
-            Contact con1 = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
-            TextBox_email.Text = con1.ValidEmailAddress;
-            TextBox_phone.Text = GetObjectValue(menty2.GetValue(con1));
+            Contact contact = _actApp.Framework.Contacts.GetContactsByID(null, id)[0];
+            TextBox_email.Text = contact.ValidEmailAddress;
+            TextBox_phone.Text = GetObjectValue(phoneField.GetValue(contact));
             TextBox_RecordManager.Text = _actApp.Framework.CurrentUser.Contact.FullName;
-            oppCon = con1;
+            oppCon = contact;
 
         }
 
