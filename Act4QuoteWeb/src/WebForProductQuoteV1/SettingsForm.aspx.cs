@@ -171,20 +171,20 @@ namespace WebForProductQuoteV1
                     buttons.ShowInsertButton = false;
                     this.dgvTaxes.Columns.Add(buttons);
 
-                    BoundField actQframename = new BoundField();
-                    actQframename.ItemStyle.HorizontalAlign = HorizontalAlign.Right;
-                    actQframename.HeaderText = "Tax Type";
-                    actQframename.DataField = "Tax Type";
-                    actQframename.ReadOnly = false;
-                    this.dgvTaxes.Columns.Add(actQframename);
+                    BoundField taxTypeColumn = new BoundField();
+                    taxTypeColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Right;
+                    taxTypeColumn.HeaderText = "Tax Type";
+                    taxTypeColumn.DataField = "Tax Type";
+                    taxTypeColumn.ReadOnly = false;
+                    this.dgvTaxes.Columns.Add(taxTypeColumn);
 
 
 
-                    BoundField actQframevalue = new BoundField();
-                    actQframevalue.ItemStyle.HorizontalAlign = HorizontalAlign.Right;
-                    actQframevalue.HeaderText = "Tax Value";
-                    actQframevalue.DataField = "Tax Value";
-                    this.dgvTaxes.Columns.Add(actQframevalue);
+                    BoundField taxValueColumn = new BoundField();
+                    taxValueColumn.ItemStyle.HorizontalAlign = HorizontalAlign.Right;
+                    taxValueColumn.HeaderText = "Tax Value";
+                    taxValueColumn.DataField = "Tax Value";
+                    this.dgvTaxes.Columns.Add(taxValueColumn);
 
                     this.dgvTaxes.DataSource = dtable;
                     this.dgvTaxes.DataBind();
@@ -216,14 +216,14 @@ namespace WebForProductQuoteV1
                         img_box.ImageUrl = "ImageHandler.ashx?img=" + imagename;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     try
                     {
                         if (file_load_img.HasFile)
                         {
-                            string fileTest = file_load_img.FileName;
-                            imengepath = fileSaveDir + "\\" + fileTest;
+                            string fileName = file_load_img.FileName;
+                            imengepath = fileSaveDir + "\\" + fileName;
                             FileInfo file = new FileInfo(imengepath);
                             if (!IsFileLocked(file))
                             {
@@ -273,17 +273,16 @@ namespace WebForProductQuoteV1
                     cItem = new Act4QuoteWeb.ConfigurationItem();
                     if (file_load_img.HasFile)
                     {
-                        string fileTest = file_load_img.FileName;
-                        imengepath = fileSaveDir + "\\" + fileTest;
-                        FileInfo file = new FileInfo(imengepath);
+                        string fileName = file_load_img.FileName;
+                        imengepath = fileSaveDir + "\\" + fileName;
 
                         file_load_img.SaveAs(imengepath);
                     }
                 }
                 else if (file_load_img.HasFile)
                 {
-                    string fileTest = file_load_img.FileName;
-                    imengepath = fileSaveDir + "\\" + fileTest;
+                    string fileName = file_load_img.FileName;
+                    imengepath = fileSaveDir + "\\" + fileName;
                     FileInfo file = new FileInfo(imengepath);
                     if (!IsFileLocked(file) || !File.Exists(imengepath)) {
                         file_load_img.SaveAs(imengepath);
@@ -303,10 +302,10 @@ namespace WebForProductQuoteV1
                 Page.Validate();
                 if (Validator_ColorCode.IsValid) cItem.colorCode = Textbox_ColorCode.Text;
                 if (CustomValidator1.IsValid) cItem.fontColorCode = Textbox_textColorCode.Text;
-                cItem.tableFont = DropDownList_table_font.SelectedValue.ToString();
-                cItem.titleFont = DropDownList_titlefont.SelectedValue.ToString();
-                cItem.tablefontSize = Int32.Parse(DropDownList_tablefontSize.SelectedValue.ToString());
-                cItem.titlefontSize = Int32.Parse(DropDownList_titalfontSize.SelectedValue.ToString());
+                cItem.tableFont = DropDownList_table_font.SelectedValue;
+                cItem.titleFont = DropDownList_titlefont.SelectedValue;
+                cItem.tablefontSize = Int32.Parse(DropDownList_tablefontSize.SelectedValue);
+                cItem.titlefontSize = Int32.Parse(DropDownList_titalfontSize.SelectedValue);
 
                 string[] simgpath = imengepath.Split(new[] { "\\" }, StringSplitOptions.None);
                 string imagename = simgpath[simgpath.Length - 1];
@@ -415,17 +414,16 @@ namespace WebForProductQuoteV1
 
             //Check the format if it is correct string format i.e. 0-255,0-255,0-255
 
-            string input = e.Value.ToString();
+            string input = e.Value;
 
             //Using the Split() methode
             string[] values = input.Split(',');
 
             if (values.Length == 3)
             {
-                string[] codes = input.Split(',');
                 int r = 0, g = 0, b = 0;
 
-                if (Int32.TryParse(codes[0], out r) && Int32.TryParse(codes[1], out g) && Int32.TryParse(codes[2], out b)
+                if (Int32.TryParse(values[0], out r) && Int32.TryParse(values[1], out g) && Int32.TryParse(values[2], out b)
                     && r >= 0 && r <= 255 && g >= 0 && g <= 255 && b >= 0 && b <= 255)
                 {
                     e.IsValid = true;
@@ -675,7 +673,7 @@ namespace WebForProductQuoteV1
         {
             try
             {
-                return Page.Request[VariableName];;
+                return Page.Request[VariableName];
             }
             catch
             {
