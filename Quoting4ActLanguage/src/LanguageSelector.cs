@@ -43,13 +43,13 @@ namespace Quoting4ActLanguage
                 IntPtr foregroundWindow = GetForegroundWindow();
                 // The return value is the window's thread id, which is what GetKeyboardLayout
                 // takes; IntPtr.Zero skips the process id output.
-                uint foregroundProcess = GetWindowThreadProcessId(foregroundWindow, IntPtr.Zero);
+                uint foregroundThread = GetWindowThreadProcessId(foregroundWindow, IntPtr.Zero);
                 // The low 16 bits of the layout handle are the language identifier, so 0x04090409
                 // gives 0x0409 = 1033, the same value as the English fallback.
-                int keyboardLayout = GetKeyboardLayout(foregroundProcess).ToInt32() & 0xFFFF;
+                int keyboardLayout = GetKeyboardLayout(foregroundThread).ToInt32() & 0xFFFF;
                 return new CultureInfo(keyboardLayout);
             }
-            catch (Exception _)
+            catch (Exception)
             {
                 // Fallback to English
                 return new CultureInfo(1033);

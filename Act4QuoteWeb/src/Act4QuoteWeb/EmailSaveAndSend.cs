@@ -23,41 +23,38 @@ namespace Act4QuoteWeb
         private string emialSupport(ConfigurationItem citem,string FromMail, string email, string cc, string bcc, string subject, string body, string attachment)
         {
             System.Net.Mail.MailAddress emailTo = new System.Net.Mail.MailAddress(email);
-            System.Net.Mail.MailMessage msgs = new System.Net.Mail.MailMessage();
+            System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage();
 
-            msgs.From = new System.Net.Mail.MailAddress(FromMail);
-            msgs.To.Add(emailTo);
+            message.From = new System.Net.Mail.MailAddress(FromMail);
+            message.To.Add(emailTo);
             if (!cc.Equals(""))
             {
-                emailTo = new System.Net.Mail.MailAddress(cc);
-                msgs.CC.Add(emailTo);
+                message.CC.Add(new System.Net.Mail.MailAddress(cc));
             }
             if (!bcc.Equals(""))
             {
-                emailTo = new System.Net.Mail.MailAddress(bcc);
-                msgs.Bcc.Add(emailTo);
+                message.Bcc.Add(new System.Net.Mail.MailAddress(bcc));
             }
 
-            msgs.Subject = subject;
-            msgs.IsBodyHtml = true;
+            message.Subject = subject;
+            message.IsBodyHtml = true;
 
-            msgs.Body = "<span>" + body + "</span>";
+            message.Body = "<span>" + body + "</span>";
 
             if (!attachment.Equals(""))
             {
-                msgs.Attachments.Add(new System.Net.Mail.Attachment(attachment));
+                message.Attachments.Add(new System.Net.Mail.Attachment(attachment));
             }
 
 
-            string imgdir = ConfigManager.imgPath;
-            string emldir = imgdir + "\\" + ConfigManager.FileNamePart(subject) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
-            MailUtility.Save(msgs, emldir, true);
+            string emlPath = ConfigManager.imgPath + "\\" + ConfigManager.FileNamePart(subject) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".eml";
+            MailUtility.Save(message, emlPath, true);
             // Disposing the attachments closes the PDF's file stream; the message's own Dispose
             // does not do that everywhere (Mono).
-            msgs.Attachments.Dispose();
-            msgs.Dispose();
+            message.Attachments.Dispose();
+            message.Dispose();
 
-            return emldir;
+            return emlPath;
         }
 
 

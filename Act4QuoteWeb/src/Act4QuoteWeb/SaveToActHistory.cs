@@ -61,10 +61,9 @@ namespace Act4QuoteWeb
 
             OpportunityList opptyList = _actapp.Framework.Opportunities.GetOpportunitiesByContact(con.ID, null, null);
             
-            HistoryType histrType = null;
             // The name must match an existing history type in the database; it is passed on
             // unchecked.
-            histrType = _actapp.Framework.Histories.GetHistoryType(histrTypeName);
+            HistoryType histrType = _actapp.Framework.Histories.GetHistoryType(histrTypeName);
             
             Guid functionID = Guid.Empty;
             bool _complete = false;

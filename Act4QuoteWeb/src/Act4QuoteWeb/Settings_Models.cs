@@ -47,8 +47,6 @@ namespace Act4QuoteWeb
         }
         public ConfigurationItem LoadConfig()
         {
-            System.IO.FileStream oFile = null;
-            ConfigurationItem config;
             try
             {
 
@@ -69,20 +67,12 @@ namespace Act4QuoteWeb
                     }
                 }
 
-                config = Newtonsoft.Json.JsonConvert.DeserializeObject<ConfigurationItem>(str);
-                return config;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<ConfigurationItem>(str);
 
             }
             catch (Exception ex)
             {
                 throw new Exception("Couldn't load the configuration file. " + ex.Message, ex);
-            }
-            finally
-            {
-                if (oFile != null)
-                {
-                    oFile.Close();
-                }
             }
         }
 

@@ -84,7 +84,6 @@ namespace WebForProductQuote
         private void chbxbinding(object sender, EventArgs e)
         {
             CheckBox myChbx = (CheckBox)sender;
-            string id = myChbx.ID;
 
             // 親コントロールの取得
             GridViewRow parentContainer = (GridViewRow)myChbx.NamingContainer;
@@ -100,7 +99,7 @@ namespace WebForProductQuote
             }
             else
             {
-                myChbx.Checked = (bool)DataBinder.Eval(parentContainer.DataItem, this.expression);
+                myChbx.Checked = (bool)val;
             }
         }
     }

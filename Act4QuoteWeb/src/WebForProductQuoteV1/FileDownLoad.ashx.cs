@@ -76,11 +76,11 @@ namespace WebForProductQuoteV1
                     using (FileStream outFile = System.IO.File.Create(fi.FullName + ".gz"))
                     {
 
-                        using (GZipStream Compress = new GZipStream(outFile, CompressionMode.Compress))
+                        using (GZipStream gzip = new GZipStream(outFile, CompressionMode.Compress))
                         {
                             byte[] b = new byte[4096];
                             // Copies in 4096-byte chunks until Read returns 0 at end of file.
-                            int numRead; while ((numRead = inFile.Read(b, 0, b.Length)) != 0) { Compress.Write(b, 0, numRead); }
+                            int numRead; while ((numRead = inFile.Read(b, 0, b.Length)) != 0) { gzip.Write(b, 0, numRead); }
                         }
                     }
                 }

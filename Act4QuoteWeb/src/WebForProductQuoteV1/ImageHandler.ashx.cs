@@ -32,8 +32,6 @@ namespace WebForProductQuoteV1
             // empty.
             if (!picLocation.Equals("") && System.IO.File.Exists(picLocation))
             {
-                String image = context.Request.QueryString["img"];
-
                 // Image.FromFile keeps the file locked until the image is disposed.
                 using (System.Drawing.Image originalBMP = System.Drawing.Image.FromFile(picLocation.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
                 {

@@ -94,17 +94,17 @@ namespace WebForProductQuoteV1
                 {
                     attachmentpath = "";
                 }
-                EmailSaveAndSend e_s = new EmailSaveAndSend(cItem, fromEmailAddress, toEmailAddress, ccEmailAddress, bccEmailAddress, emailSubject,
+                EmailSaveAndSend savedEmail = new EmailSaveAndSend(cItem, fromEmailAddress, toEmailAddress, ccEmailAddress, bccEmailAddress, emailSubject,
                    body, attachmentpath);
-                SaveToActHistory h_s = new SaveToActHistory(con, _actapp, con.FullName, toEmailAddress, emailSubject, body, "", "E-mail sent");
-                String emlName = e_s.emlFile;
+                new SaveToActHistory(con, _actapp, con.FullName, toEmailAddress, emailSubject, body, "", "E-mail sent");
+                String emlName = savedEmail.emlFile;
                 String filename = emlName.Split('\\')[emlName.Split('\\').Length - 1];
                 // Points the download handler at the saved .eml file; FileDownLoad reads these two
                 // session keys.
                 context.Session["pdfFile"] = emlName;
 
                 context.Session["filename"] = filename;
-               ((System.Web.UI.Page)this).Response.Redirect("FileDownLoad.ashx?file="+filename);
+                Response.Redirect("FileDownLoad.ashx?file="+filename);
             }
             catch (Exception ex)
             {
