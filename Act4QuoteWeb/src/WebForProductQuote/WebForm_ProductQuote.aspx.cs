@@ -1301,10 +1301,10 @@ namespace WebForProductQuote
             PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
             pdfRenderer.Document = doc;
             pdfRenderer.RenderDocument();
-             // The file name has a second-precision timestamp in a 12-hour clock ("hh"), so the
-             // same quote saved at 1 and 13 o'clock within the same minute and second gets the
-             // same name.
-             string fileName = lang.GetString("QuoteDescriptor")+"_"+ConfigManager.FileNamePart(QNumber)+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
+            // The file name has a second-precision timestamp in a 12-hour clock ("hh"), so the
+            // same quote saved at 1 and 13 o'clock within the same minute and second gets the
+            // same name.
+            string fileName = lang.GetString("QuoteDescriptor")+"_"+ConfigManager.FileNamePart(QNumber)+"_"+ DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".pdf";
             // The PDF is written under ConfigManager.imgPath, the folder that Page_Load purges of
             // files older than two days.
             pdfRenderer.Save(ConfigManager.imgPath + "\\" + fileName);
